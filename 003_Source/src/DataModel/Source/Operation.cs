@@ -1,0 +1,13 @@
+namespace Zalretec.Formulator
+{
+    public enum Operation
+    {
+        Addition,
+        Subtraction,
+        Multiplication,
+        Division,
+        And,
+        Or,
+        Potenzial
+    }
+}

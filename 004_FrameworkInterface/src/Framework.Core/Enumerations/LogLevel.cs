@@ -1,0 +1,12 @@
+namespace Zalretec.KM.Framework.Enumerations
+{
+	public enum LogLevel
+	{
+		Verbose,
+		Debug,
+		Information,
+		Warning,
+		Error,
+		Fatal,
+	}
+}

@@ -1,0 +1,4 @@
+namespace Zalretec.KM.Framework.Events
+{
+	public delegate void LogEventHandler(object sender, LogEventArgs args);
+}

@@ -1,0 +1,39 @@
+using NodeNetwork.ViewModels;
+using Splat;
+using NodeNetwork.Views;
+using Zalretec.FCEditor.Properties;
+using System.Windows.Media;
+using Zalretec.FCEditor.Models.Statements;
+using Zalretec.FCEditor.Interfaces;
+using Zalretec.FCEditor.Enumerations;
+using Zalretec.FCEditor.ViewModels.Outputs;
+using NodeNetwork.Toolkit.ValueNode;
+using DynamicData;
+using ReactiveUI;
+using System.Reactive.Linq;
+
+namespace Zalretec.FCEditor.ViewModels.Nodes.Terminator
+{
+    public class ReDoNodeViewModel : FCEditorNodeViewModel
+    {
+        private const string FLOW_IN_IDENTIFIER = "FlowIn";
+        public ValueNodeOutputViewModel<IStatement> FlowIn { get; } 
+
+        static ReDoNodeViewModel()
+        {
+            Background = Brushes.Black;
+            Locator.CurrentMutable.Register(() => new NodeView() { Background = new SolidColorBrush( Settings.Default.RootNodeColor ) }, typeof( IViewFor<ReDoNodeViewModel> ) );
+        }
+        public ReDoNodeViewModel()
+        {
+            this.Name   = "ReDo";
+    		this.IsCollapsed = true;
+            FlowIn = new FCEditorOutputViewModel<IStatement>( FLOW_IN_IDENTIFIER, PortType.Execution )
+            {
+                Value = Observable.Return(new ReDoStatement())
+            };
+
+            Outputs.Add( FlowIn );
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Zalretec.FCEditor.Views.Editors;
+using NodeNetwork.Toolkit.ValueNode;
+using Splat;
+
+namespace Zalretec.FCEditor.ViewModels.Editors
+{
+    public class CheckBoxEditorViewModel : ValueEditorViewModel<bool?>
+    {
+        static CheckBoxEditorViewModel()
+        {
+            Locator.CurrentMutable.Register(() => new CheckBoxEditorView(), typeof(ReactiveUI.IViewFor<CheckBoxEditorViewModel>));
+        }
+
+        public CheckBoxEditorViewModel()
+        {
+            Value = false;
+        }
+
+        public void SetValue(bool value)
+        {
+            Value = value;
+        }
+    }
+}

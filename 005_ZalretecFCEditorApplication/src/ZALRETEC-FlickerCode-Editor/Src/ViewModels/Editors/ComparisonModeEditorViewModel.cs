@@ -1,0 +1,24 @@
+using Zalretec.FCEditor.Interfaces;
+using Zalretec.FCEditor.Views.Editors;
+using NodeNetwork.Toolkit.ValueNode;
+using Splat;
+
+namespace Zalretec.FCEditor.ViewModels.Editors
+{
+    public class ComparisonModeEditorViewModel : ValueEditorViewModel<int?>, IIntEditor
+    {
+        static ComparisonModeEditorViewModel()
+        {
+            Locator.CurrentMutable.Register(() => new ComparisonModeEditorView(), typeof(ReactiveUI.IViewFor<ComparisonModeEditorViewModel>));
+        }
+
+        public ComparisonModeEditorViewModel()
+        {
+        }
+
+        public void SetValue(int value)
+        {
+            Value = value;
+        }
+    }
+}

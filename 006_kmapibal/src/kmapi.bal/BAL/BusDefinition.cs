@@ -1,0 +1,8 @@
+namespace Zalretec.KMAPI.BAL
+{
+    public enum BusDefinition : byte
+    {
+        None,
+        CANOpen
+    }
+}

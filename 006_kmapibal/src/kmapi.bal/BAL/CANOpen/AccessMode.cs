@@ -1,0 +1,9 @@
+namespace Zalretec.KMAPI.BAL
+{
+    public enum AccessMode
+    {
+        Undefined,
+        ReadOnly,
+        ReadWrite
+    }
+}

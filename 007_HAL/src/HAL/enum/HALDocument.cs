@@ -1,0 +1,8 @@
+namespace Zalretec.KMAPI.HAL.Enumerations
+{
+    public enum HALDocument : byte
+    {
+        DeviceList,
+        ComXML
+    }
+}

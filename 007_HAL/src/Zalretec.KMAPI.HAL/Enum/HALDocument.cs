@@ -1,0 +1,7 @@
+namespace Zalretec.KMAPI.HAL
+{
+    public enum HALDocument : byte
+    {
+        DeviceList, ComXML
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zalretec.KMAPI.HAL
+{
+    public enum ByteOrder
+    {
+        LittleEndian,
+        BigEndian
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zalretec.KMAPI.LLL
+{
+    public enum DriveState
+    {
+        Idle,
+        Polling,
+    }
+}

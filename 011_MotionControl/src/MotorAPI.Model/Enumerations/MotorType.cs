@@ -1,0 +1,8 @@
+namespace Zalretec.KMM.Model.Enumerations
+{
+    public enum MotorType
+    {
+        Rotative = 0x00,
+        Linear = 0x01
+    }
+}

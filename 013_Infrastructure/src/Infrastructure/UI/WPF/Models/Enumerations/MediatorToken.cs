@@ -1,0 +1,29 @@
+namespace Zalretec.KMM.UI.WPF.Models.Enumerations
+{
+    public enum MediatorToken
+    {
+        AppModeChanged,
+
+        PropertyVisibilityChanged,
+
+        SearchNewDevices,
+
+        SelectedElementChanged,
+
+        DisconnectDevice,
+
+        SequenceEditorChanged,
+
+        UpdateTimerEnableChanged,
+
+        PingTimerEnableChanged,
+
+        SearchNewDevicesTimerEnableChanged,
+
+        StartDeviceTest,
+
+        SelectedDeviceUpdated,
+
+        ResetConverter
+    }
+}

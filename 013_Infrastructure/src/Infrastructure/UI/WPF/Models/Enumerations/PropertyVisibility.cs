@@ -1,0 +1,11 @@
+namespace Zalretec.KMM.UI.WPF.Models.Enumerations
+{
+    public enum PropertyVisibility
+    {
+        None,
+
+        Identifier,
+
+        SelectedDevice
+    }
+}

@@ -1,0 +1,13 @@
+namespace Zalretec.KMManager.Logic.Instructions
+{
+    public class ConverterBlock
+    {
+        public string Input { get; set; }
+        public int LowerInputLimit { get; set; }
+        public int UpperInputLimit { get; set; }
+        public int LowerOutputLimit { get; set; }
+        public int UpperOutputLimit { get; set; }
+        public double CalculatedGradient => (double)(UpperOutputLimit - LowerOutputLimit) / (double)(UpperInputLimit - LowerInputLimit);
+        public int CalculatedOffset => (int)(UpperOutputLimit - (CalculatedGradient * UpperInputLimit));
+    }
+}

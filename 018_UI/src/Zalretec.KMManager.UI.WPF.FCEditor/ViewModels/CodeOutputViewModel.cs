@@ -1,0 +1,128 @@
+using System;
+using System.Linq;
+using System.Reactive.Linq;
+using ReactiveUI;
+using Zalretec.KMManager.UI.WPF.FCEditor.Models.Compiler;
+using Zalretec.KMManager.UI.WPF.FCEditor.Models.Compiler.Error;
+
+namespace Zalretec.KMManager.UI.WPF.FCEditor.ViewModels
+{
+    public class CodeOutputViewModel : ReactiveObject
+    {
+        private IStatement _Sequence;
+        public IStatement Sequence
+        {
+            get => _Sequence;
+            set => this.RaiseAndSetIfChanged(ref _Sequence, value);
+        }
+
+        private IStatement _Init;
+        public IStatement Init
+        {
+            get => _Init;
+            set => this.RaiseAndSetIfChanged(ref _Init, value);
+        }
+
+        private IStatement _Error;
+        public IStatement Error
+        {
+            get => _Error;
+            set => this.RaiseAndSetIfChanged(ref _Error, value);
+        }
+
+        private string _CompilerError;
+        public string CompilerError
+        {
+            get => _CompilerError;
+            set => this.RaiseAndSetIfChanged(ref _CompilerError, value);
+        }
+
+        private readonly ObservableAsPropertyHelper<string> _SequenceCode;
+        public string SequenceCode => _SequenceCode.Value;
+
+        private readonly ObservableAsPropertyHelper<string> _InitCode;
+        public string InitCode => _InitCode.Value;
+
+        private readonly ObservableAsPropertyHelper<string> _ErrorCode;
+        public string ErrorCode => _ErrorCode.Value;
+
+
+        private Version _SequenceVersion = new Version(0, 0, 0);
+
+        public Version SequenceVersion
+        {
+            get => _SequenceVersion;
+            set => this.RaiseAndSetIfChanged(ref _SequenceVersion, value);
+        }
+
+        private string _SequenceDescription;
+
+        public string SequenceDescription
+        {
+            get => _SequenceDescription;
+            set => this.RaiseAndSetIfChanged(ref _SequenceDescription, value);
+        }
+
+
+        public CodeOutputViewModel()
+        {
+            _SequenceCode = this.WhenAnyValue(vm => vm.Sequence)
+                                  .Where(c => c != null)
+                                  .Select(c =>
+                                  {
+                                      CompilerError = "";
+                                      CompilerContext context = new CompilerContext();
+                                      try
+                                      {
+                                          return c.Compile(context);
+                                      }
+                                      catch (CompilerException ce)
+                                      {
+                                          string currentScope = string.Join("\n", context.VariablesScopesStack.Select(s => s.Identifier));
+                                          CompilerError = ce.Message + "\nProblem is near:\n" + currentScope;
+                                          return "";
+                                      }
+                                  })
+                                  .ToProperty(this, vm => vm.SequenceCode);
+
+            _InitCode = this.WhenAnyValue(vm => vm.Init)
+                                  .Where(c => c != null)
+                                  .Select(c =>
+                                  {
+                                      CompilerError = "";
+                                      CompilerContext context = new CompilerContext();
+                                      try
+                                      {
+                                          return c.Compile(context);
+                                      }
+                                      catch (CompilerException ce)
+                                      {
+                                          string currentScope = string.Join("\n", context.VariablesScopesStack.Select(s => s.Identifier));
+                                          CompilerError = ce.Message + "\nProblem is near:\n" + currentScope;
+                                          return "";
+                                      }
+                                  })
+                                  .ToProperty(this, vm => vm.InitCode);
+
+            _ErrorCode = this.WhenAnyValue(vm => vm.Error)
+                                  .Where(c => c != null)
+                                  .Select(c =>
+                                  {
+                                      CompilerError = "";
+                                      CompilerContext context = new CompilerContext();
+                                      try
+                                      {
+                                          return c.Compile(context);
+                                      }
+                                      catch (CompilerException ce)
+                                      {
+                                          string currentScope = string.Join("\n", context.VariablesScopesStack.Select(s => s.Identifier));
+                                          CompilerError = ce.Message + "\nProblem is near:\n" + currentScope;
+                                          return "";
+                                      }
+                                  })
+                                  .ToProperty(this, vm => vm.ErrorCode);
+        }
+
+    }
+}
