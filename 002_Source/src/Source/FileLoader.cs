@@ -15,7 +15,7 @@ namespace Zalretec.Loader
 				return false;
 			}
 
-			string path = storePath + "\\" + Path.GetFileName(url);
+			string path = Path.Combine(storePath, Path.GetFileName(url));
 			Directory.CreateDirectory(storePath);
 
 			WebClient webClient = new WebClient();
@@ -23,7 +23,7 @@ namespace Zalretec.Loader
 
 			try
 			{
-				webClient.DownloadFile(url, storePath + "\\" + Path.GetFileName(url));
+				webClient.DownloadFile(url, path);
 			}
 			catch (Exception)
             {
@@ -49,7 +49,7 @@ namespace Zalretec.Loader
 			{
 				if (backupPath == null)
 				{
-					backupPath = Path.GetDirectoryName(sourcePath) + "\\" + Path.GetFileNameWithoutExtension(sourcePath) + BACKUP_FILE_ENDING;
+					backupPath = Path.Combine(Path.GetDirectoryName(sourcePath), Path.GetFileNameWithoutExtension(sourcePath) + BACKUP_FILE_ENDING);
 				}
 				File.Copy(sourcePath, backupPath, true);
 			}
@@ -82,11 +82,11 @@ namespace Zalretec.Loader
 		/// </summary>
 		/// <param name="localPath">Saving path of the web file</param>
 		/// <param name="url">File source path</param>
-		/// <param name="localOnly">If true then tries to load file from local storage and don't downloads it from internet</param>
+		/// <param name="useOnlyLocal">If true then tries to load file from local storage and don't downloads it from internet</param>
 		/// returns Status
-		public static Status LoadFile(string localPath, string url, bool localOnly = false)
+		public static Status LoadFile(string localPath, string url, bool useOnlyLocal = false)
 		{
-			if (!localOnly)
+			if (!useOnlyLocal)
 			{
 				if (LoadFileFromInternet(url, Path.GetDirectoryName(localPath)))
 				{
@@ -107,6 +107,9 @@ namespace Zalretec.Loader
 	{
 		UpToDate = 0,
 		LocalOnly = 1,
-		NotAvailable = 2
+		NotAvailable = 2,
+		Skipped = NotAvailable,
+		Error = NotAvailable,
+		FAILED = NotAvailable
 	}
 }

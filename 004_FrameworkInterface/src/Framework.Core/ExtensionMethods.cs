@@ -653,7 +653,7 @@ namespace Zalretec.KM.Framework
 			return (byte)(~(Byte)array.Sum(b => b) + 1);
 		}
 
-		public static bool CheckChecksum(IEnumerable<byte> bytesList)
+		public static bool CheckChecksum(this IEnumerable<byte> bytesList)
 		{
 			int sum = (byte)bytesList.Select(c => (int)c).Sum();
 			return sum == 0;

@@ -265,7 +265,7 @@ namespace Zalretec.Formulator
             }
         }
 
-        public static double ApplyFormula(double value, string formula)
+        public static double ApplyFormula(this double value, string formula)
         {
             if(string.IsNullOrEmpty(formula) || string.IsNullOrWhiteSpace(formula))
             {

@@ -12,5 +12,23 @@ namespace Zalretec.KM.Framework.Enumerations
 
 		[Description("RW")]
 		ReadWrite,
+
+		[Description("WO")]
+		WriteOnly,
+
+		[Description("NA")]
+		NA,
+
+		[Description("Visible")]
+		Visible,
+
+		[Description("RO")]
+		RO = ReadOnly,
+
+		[Description("RW")]
+		VisibleRW = ReadWrite,
+
+		[Description("RWP")]
+		WriteProtectedByPIN = ReadWriteProtected,
 	}
 }

@@ -4,5 +4,8 @@ namespace Zalretec.KM.Framework.Enumerations
 	{
 		None = 0x00,
 		CANOpen = 0x01,
+
+		KMBUS_CANOPEN = CANOpen,
+		Serial = 0x02,
 	}
 }

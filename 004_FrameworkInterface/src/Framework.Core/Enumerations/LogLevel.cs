@@ -8,5 +8,9 @@ namespace Zalretec.KM.Framework.Enumerations
 		Warning,
 		Error,
 		Fatal,
+
+		Miscellaneous = Verbose,
+		Info = Information,
+		Critical = Fatal,
 	}
 }

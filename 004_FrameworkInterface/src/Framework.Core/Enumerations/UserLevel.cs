@@ -25,5 +25,10 @@ namespace Zalretec.KM.Framework.Enumerations
 		Reserved3 = 0x8000,
 
 		All = ~0x0000,
+
+		Invalid = 0x0008,
+		CustomerService = 0x0010,
+		Engineering = 0x0020,
+		Production = 0x0040,
 	}
 }

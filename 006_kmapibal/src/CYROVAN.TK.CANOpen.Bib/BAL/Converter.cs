@@ -1,7 +1,6 @@
 using Zalretec.KM.Framework.Enumerations;
 using Zalretec.KM.Framework.Events;
 using Zalretec.KM.Framework.Exceptions;
-using Zalretec.KM.Framework.Implementations.ComObjects.Serial;
 using Zalretec.KM.Framework.Interfaces;
 using Zalretec.KM.Framework.Interfaces.Devices;
 using Zalretec.KM.Framework.Interfaces.Devices.Bus;
@@ -9,9 +8,6 @@ using Zalretec.KM.Framework.Interfaces.Devices.Serial;
 using Zalretec.KMAPI.BAL;
 using Zalretec.KMAPI.HAL;
 using Zalretec.KMAPI.LLL;
-using Zalretec.KMAPI.LLL.Packages.ByteArrays;
-using Zalretec.KMAPI.LLL.Packages.Requests.Buffer;
-using Zalretec.KMAPI.LLL.Packages.Requests.Register;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -23,6 +23,7 @@ namespace Zalretec.KMM.Model.Enumerations
         [Description("Analog Out (1..10V)")]
         AnalogOutputVoltage = 0x103,
         [Description("Digital Out (Push 100mA)")]
-        DigitalOutputPush100mA = 0x104
+        DigitalOutputPush100mA = 0x104,
+        None = NotAssigned
     }
 }

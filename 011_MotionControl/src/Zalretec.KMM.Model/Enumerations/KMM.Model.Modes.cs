@@ -7,7 +7,7 @@ namespace Zalretec.KMM.Model.Enumerations
     [Flags()]
     public enum FeaturesEnum
     {
-        None = 0x0000,
+        Undefined = 0x0000,
         [Description("fFeSPS")]
         SPSSupport = 0x01, //SPS=SpsPlc_UM.pdf
         [Description("fFeNVVar")]
@@ -44,6 +44,9 @@ namespace Zalretec.KMM.Model.Enumerations
         [Description("fFeUNVRAM_28B")]
         UNVRAM_28B = 0x10000,// Special U-RAM test function for STEP3-128 to test the last 28B of unsued U-RAM. 
         All = -1,
+        UserSPS = SPSSupport,
+        Sequencer = SPSSupport,
+        AxisControl = SpeedLimit,
     }
 
     [Flags()]

@@ -1,7 +1,7 @@
 using System;
 
 using Zalretec.KM.Framework.Events;
-using Zalretec.KMAPI.HAL;
+using Zalretec.KM.Framework.Interfaces.Devices.Serial;
 
 namespace Zalretec.KMM.Model.Interfaces
 {
@@ -10,7 +10,7 @@ namespace Zalretec.KMM.Model.Interfaces
         bool SuppressDownload { get; set; }
 
         event LogEventHandler LogEvent;
-        event EventHandler<SerialCommunicator> DeviceFound;
+        event EventHandler<ISerialCommunicator> DeviceFound;
 
         void SearchDevices(string[] occupiedPorts);
         void GenerateDevice(float firmwareArticleNumber, Version firmwareVersion, float deviceArticleNumber, float systemArticleNumber = default(float));

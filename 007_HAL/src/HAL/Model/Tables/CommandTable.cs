@@ -121,7 +121,7 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 if (Placeholders[i].Type == typeof(sbyte))
                 {
                     sbyte parameter = 0;
-                    if (placeholders[i].TryToSByte(ref parameter))
+                    if (placeholders[i].TryToSByte(out parameter))
                     {
                         value = parameter;
                     }
@@ -134,11 +134,11 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 {
                     byte parameter = 0;
                     sbyte sbyteParameter = 0;
-                    if (placeholders[i].TryToByte(ref parameter))
+                    if (placeholders[i].TryToByte(out parameter))
                     {
                         value = parameter;
                     }
-                    else if (placeholders[i].TryToSByte(ref sbyteParameter))
+                    else if (placeholders[i].TryToSByte(out sbyteParameter))
                     {
                         value = sbyteParameter;
                     }
@@ -150,7 +150,7 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 else if (Placeholders[i].Type == typeof(short))
                 {
                     short parameter = 0;
-                    if (placeholders[i].TryToShort(ref parameter))
+                    if (placeholders[i].TryToShort(out parameter))
                     {
                         value = parameter;
                     }
@@ -163,11 +163,11 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 {
                     ushort parameter = 0;
                     short sbyteParameter = 0;
-                    if (placeholders[i].TryToUShort(ref parameter))
+                    if (placeholders[i].TryToUShort(out parameter))
                     {
                         value = parameter;
                     }
-                    else if (placeholders[i].TryToShort(ref sbyteParameter))
+                    else if (placeholders[i].TryToShort(out sbyteParameter))
                     {
                         value = sbyteParameter;
                     }
@@ -179,7 +179,7 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 else if (Placeholders[i].Type == typeof(int))
                 {
                     int parameter = 0;
-                    if (placeholders[i].TryToInt(ref parameter))
+                    if (placeholders[i].TryToInt(out parameter))
                     {
                         value = parameter;
                     }
@@ -192,11 +192,11 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 {
                     uint parameter = 0;
                     int sbyteParameter = 0;
-                    if (placeholders[i].TryToUInt(ref parameter))
+                    if (placeholders[i].TryToUInt(out parameter))
                     {
                         value = parameter;
                     }
-                    else if (placeholders[i].TryToInt(ref sbyteParameter))
+                    else if (placeholders[i].TryToInt(out sbyteParameter))
                     {
                         value = sbyteParameter;
                     }
@@ -208,7 +208,7 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 else if (Placeholders[i].Type == typeof(long))
                 {
                     long parameter = 0;
-                    if (placeholders[i].TryToLong(ref parameter))
+                    if (placeholders[i].TryToLong(out parameter))
                     {
                         value = parameter;
                     }
@@ -221,11 +221,11 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 {
                     ulong parameter = 0;
                     long sbyteParameter = 0;
-                    if (placeholders[i].TryToULong(ref parameter))
+                    if (placeholders[i].TryToULong(out parameter))
                     {
                         value = parameter;
                     }
-                    else if (placeholders[i].TryToLong(ref sbyteParameter))
+                    else if (placeholders[i].TryToLong(out sbyteParameter))
                     {
                         value = sbyteParameter;
                     }

@@ -265,7 +265,7 @@ namespace Zalretec.KMAPI.HAL
 				{
 					foreach (XElement xOnlineInstructions in xOnlineInstructionSets.Elements())
 					{
-						var dataTable = ParseDataTable<DataTable>(xOnlineInstructions);
+						var dataTable = xOnlineInstructions.Attribute("KMMTag")?.Value == nameof(KMMTag.CANOpenGetNodes) ? ParseDataTable<SDODataTable>(xOnlineInstructions) : ParseDataTable<DataTable>(xOnlineInstructions);
 						dataTable.AssignConnection(serialCommunicator);
 						serialCommunicator.OnlineList.Add(dataTable);
 					}
@@ -591,7 +591,7 @@ namespace Zalretec.KMAPI.HAL
 									}
 								}
 							}
-							else if ((placeholderparts[2].Split(',').First().TryToLong(ref min)) && (placeholderparts[2].Split(',').Last().TryToLong(ref max)))
+							else if ((placeholderparts[2].Split(',').First().TryToLong(out min)) && (placeholderparts[2].Split(',').Last().TryToLong(out max)))
 							{
 								parameter.Min = min;
 								parameter.Max = max;

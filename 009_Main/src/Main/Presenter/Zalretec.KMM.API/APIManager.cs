@@ -5,7 +5,6 @@ using Zalretec.KM.Framework.Interfaces.Devices.Serial;
 using Zalretec.KMAPI.BAL;
 using Zalretec.KMAPI.HAL;
 using Zalretec.KMM.Model.Interfaces;
-using SystemExtensions.Interfaces;
 using System;
 using System.Linq;
 
@@ -15,7 +14,7 @@ namespace Zalretec.KMM.API
     {
         public bool SuppressDownload { get { return BALManager.PreventDownloading; } set { BALManager.PreventDownloading = value; } }
         public event LogEventHandler LogEvent;
-        public event EventHandler<SerialCommunicator> DeviceFound;
+        public event EventHandler<ISerialCommunicator> DeviceFound;
 
         public APIManager()
         {

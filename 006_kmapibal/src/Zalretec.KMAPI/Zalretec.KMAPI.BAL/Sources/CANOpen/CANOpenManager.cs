@@ -10,7 +10,6 @@ using Zalretec.KM.Framework.Enumerations;
 using Zalretec.KM.Framework.Exceptions;
 using Zalretec.KMAPI.BAL.Enumerations;
 using Zalretec.KMAPI.HAL;
-using Zalretec.KMAPI.HAL.Interfaces;
 using Zalretec.KMAPI.HAL.Model.SettingPoints;
 
 #nullable enable
@@ -470,7 +469,7 @@ namespace Zalretec.KMAPI.BAL.CANOpen
                 {
                     foreach (var xDo in xSDOTables.Elements())
                     {
-                        ParseDataObject(out var sdoTable, xDo);   
+                        ParseDataObject(out SDOTable sdoTable, xDo);   
                         
                         sdoTable.AssignDrive(driver);
                         driver.SDODictionary.Add(sdoTable.Index, sdoTable);
@@ -510,7 +509,7 @@ namespace Zalretec.KMAPI.BAL.CANOpen
                                                    driver), null);
                     foreach (var xDo in xPdoRxTables.Elements())
                     {
-                        ParseDataObject(out var pdoRxTable, xDo);
+                        ParseDataObject(out PDORXTable pdoRxTable, xDo);
                         pdoRxTable.AssignDrive(driver);
                     }
                 }
@@ -536,7 +535,7 @@ namespace Zalretec.KMAPI.BAL.CANOpen
                                      null);
                     foreach (var xDo in xPdoTxTables.Elements())
                     {
-                        ParseDataObject(out var pdoTxTable, xDo);
+                        ParseDataObject(out PDOTXTable pdoTxTable, xDo);
                         pdoTxTable.AssignDrive(driver);
                     }
                 }

@@ -1,9 +1,10 @@
+using Zalretec.KM.Framework.Interfaces.ComObjects.CANOpen;
 namespace Zalretec.KMAPI.BAL.CANOpen
 {
     /// <summary>
     /// Represents a PDO RX Table.
     /// </summary>
-    public class PDORXTable
+    public class PDORXTable : IPDORXTable
     {
         /// <summary>
         /// Copy constructor for <see cref="PDORXTable"></see> class.

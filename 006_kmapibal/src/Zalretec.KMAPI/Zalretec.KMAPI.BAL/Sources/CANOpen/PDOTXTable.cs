@@ -1,7 +1,8 @@
+using Zalretec.KM.Framework.Interfaces.ComObjects.CANOpen;
 #nullable enable
 namespace Zalretec.KMAPI.BAL.CANOpen
 {
-    public class PDOTXTable
+    public class PDOTXTable : IPDOTXTable
     {
         protected PDOTXTable (PDOTXTable other)
         {

@@ -1,0 +1,9 @@
+namespace Zalretec.KM.Framework.Interfaces.ComObjects.CANOpen
+{
+	/// <summary>
+	/// A receive process data object table.
+	/// </summary>
+	public interface IPDORXTable
+	{
+	}
+}
