@@ -439,7 +439,7 @@ namespace Zalretec.KMAPI.LLL
 
         public void ActivateLogMode(string path = null)
         {
-            this._PortObject.ActivateLogMode(path ?? Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Zalretec\\KMAPI\\Logs\\");
+            this._PortObject.ActivateLogMode(path ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Zalretec", "KMAPI", "Logs"));
         }
 
 

@@ -263,7 +263,7 @@ namespace Zalretec.KMAPI.LLL
 
         public void ActivateLogMode(string path)
         {
-            this._LogPath = path.EndsWith("\\") ? path : path + "\\";
+            this._LogPath = path.EndsWith(Path.DirectorySeparatorChar.ToString()) ? path : path + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(this._LogPath);
             this._Logs = new Queue<string>();
             this._IsLogMode = true;

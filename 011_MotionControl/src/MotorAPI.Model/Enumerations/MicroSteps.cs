@@ -21,6 +21,10 @@ namespace Zalretec.KMM.Model.Enumerations
         [Description("1/128 Step")]
         Step128th = 0x07,
         [Description("1/256 Step")]
-        Step256th = 0x08
+        Step256th = 0x08,
+        /// <summary>
+        /// No micro steps (full steps only); the default of an empty micro step list.
+        /// </summary>
+        None = FullStep
     }
 }

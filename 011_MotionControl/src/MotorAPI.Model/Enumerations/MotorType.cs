@@ -3,6 +3,7 @@ namespace Zalretec.KMM.Model.Enumerations
     public enum MotorType
     {
         Rotative = 0x00,
-        Linear = 0x01
+        Linear = 0x01,
+        Rotary = Rotative
     }
 }

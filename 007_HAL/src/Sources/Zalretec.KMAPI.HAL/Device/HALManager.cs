@@ -69,7 +69,7 @@ namespace Zalretec.KMAPI.HAL
 		/// </summary>
 		public static string StorePath
 		{
-			get => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Adlos\KannMOTION\API\";
+			get => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Adlos", "KannMOTION", "API") + Path.DirectorySeparatorChar;
 		}
 		/// <summary>
 		/// Gets or sets if the HAL should prevent to download device lists and comXML-Files from the internet.

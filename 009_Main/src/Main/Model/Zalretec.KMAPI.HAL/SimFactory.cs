@@ -16,8 +16,8 @@ namespace Zalretec.KMM.API
         private static byte[] FormatArticleNumber(double articleNumber)
         {
             var major = (int)articleNumber;
-            articleNumber = (articleNumber - major) * 1000;
-            var minor = (byte)articleNumber;
+            articleNumber = (articleNumber - major) * 100;
+            var minor = (byte)Math.Round(articleNumber);
             return new byte[] { minor, (byte)major, (byte)(major >> 8), (byte)(major >> 16) };
         }
 

@@ -30,37 +30,37 @@ namespace Zalretec.KMM.MotorDB.XML
 
         public XmlUnitOfWork(string storePath)
         {
-            BootloadersRepository = new XmlBootloadersRepository(storePath + @"Repositories\");
+            BootloadersRepository = new XmlBootloadersRepository(System.IO.Path.Combine(storePath, "Repositories"));
             BootloadersRepository.LogEvent += Repository_LogEvent;
 
-            ControllerBoardsRepository = new XmlControllerBoardsRepository(storePath + @"Repositories\");
+            ControllerBoardsRepository = new XmlControllerBoardsRepository(System.IO.Path.Combine(storePath, "Repositories"));
             ControllerBoardsRepository.LogEvent += Repository_LogEvent;
 
-            DatasetStatesRepository = new XmlDatasetStatesRepository(storePath + @"Repositories\");
+            DatasetStatesRepository = new XmlDatasetStatesRepository(System.IO.Path.Combine(storePath, "Repositories"));
             DatasetStatesRepository.LogEvent += Repository_LogEvent;
 
-            DriveSystemsRepository = new XmlDriveSystemsRepository(storePath + @"Repositories\");
+            DriveSystemsRepository = new XmlDriveSystemsRepository(System.IO.Path.Combine(storePath, "Repositories"));
             DriveSystemsRepository.LogEvent += Repository_LogEvent;
 
-            DriveSystemsRepository = new XmlDriveSystemsRepository(storePath + @"Repositories\");
+            DriveSystemsRepository = new XmlDriveSystemsRepository(System.IO.Path.Combine(storePath, "Repositories"));
             DriveSystemsRepository.LogEvent += Repository_LogEvent;
 
-            FeaturesRepository = new XmlFwFeaturesRepository(storePath + @"Repositories\");
+            FeaturesRepository = new XmlFwFeaturesRepository(System.IO.Path.Combine(storePath, "Repositories"));
             FeaturesRepository.LogEvent += Repository_LogEvent;
 
-            SequenceSnippetsRepository = new XmlSequenceSnippetsRepository(storePath + @"Repositories\");
+            SequenceSnippetsRepository = new XmlSequenceSnippetsRepository(System.IO.Path.Combine(storePath, "Repositories"));
             SequenceSnippetsRepository.LogEvent += Repository_LogEvent;
 
-            HwFwCompatibilitiesRepository = new XmlHwFwCompatibilitiesRepository(storePath + @"Repositories\");
+            HwFwCompatibilitiesRepository = new XmlHwFwCompatibilitiesRepository(System.IO.Path.Combine(storePath, "Repositories"));
             HwFwCompatibilitiesRepository.LogEvent += Repository_LogEvent;
 
-            StepperMotorsRepository = new XmlStepperMotorsRepository(storePath + @"Repositories\");
+            StepperMotorsRepository = new XmlStepperMotorsRepository(System.IO.Path.Combine(storePath, "Repositories"));
             StepperMotorsRepository.LogEvent += Repository_LogEvent;
 
-            CommunicationInterfacesRepository = new XmlCommunicationInterfacesRepository(storePath + @"Repositories\");
+            CommunicationInterfacesRepository = new XmlCommunicationInterfacesRepository(System.IO.Path.Combine(storePath, "Repositories"));
             CommunicationInterfacesRepository.LogEvent += Repository_LogEvent;
 
-            MotorDriversRepository = new XmlMotorDriversRepository(storePath + @"Repositories\");
+            MotorDriversRepository = new XmlMotorDriversRepository(System.IO.Path.Combine(storePath, "Repositories"));
             MotorDriversRepository.LogEvent += Repository_LogEvent;
         }
 

@@ -29,7 +29,7 @@ namespace Zalretec.KMM.MotorDB.XML
             try
             {
                 Dictionary<int, T> entities = new Dictionary<int, T>();
-                if (File.Exists(XmlDirectory + FileName))
+                if (File.Exists(Path.Combine(XmlDirectory, FileName)))
                 {
                     List<T> list = new List<T>();
 
@@ -37,7 +37,7 @@ namespace Zalretec.KMM.MotorDB.XML
                     {
 
                         var serialized = new XmlSerializer(typeof(List<T>));
-                        using (Stream stream = new FileStream(XmlDirectory + FileName, FileMode.Open))
+                        using (Stream stream = new FileStream(Path.Combine(XmlDirectory, FileName), FileMode.Open))
                         {
                             list = (List<T>)serialized.Deserialize(stream);
                         }
@@ -72,7 +72,7 @@ namespace Zalretec.KMM.MotorDB.XML
             var serialized = new XmlSerializer(typeof(List<T>));
             lock (this) // run in a critical section
             {
-                using (var stream = new FileStream(XmlDirectory + FileName, FileMode.Create))
+                using (var stream = new FileStream(Path.Combine(XmlDirectory, FileName), FileMode.Create))
                 {
                     serialized.Serialize(stream, dict.Select(pair => pair.Value).ToList());
                 }

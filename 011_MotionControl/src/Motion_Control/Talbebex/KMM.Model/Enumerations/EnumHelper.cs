@@ -8,7 +8,7 @@ namespace Zalretec.KMM.Models.Enumerations
     public static class EnumHandler
     {
         #region Functions
-        public static string GetEnumDescription(Enum value)
+        public static string GetEnumDescription(this Enum value)
         {
             FieldInfo fi = value.GetType().GetField(value.ToString());
 

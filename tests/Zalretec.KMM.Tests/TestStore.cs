@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using Xunit;
+using Zalretec.KMAPI.BAL;
+using Zalretec.KMAPI.HAL;
+
+// The device layers keep static state (loaded documents, log events): run the tests one after the other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Zalretec.KMM.Tests
+{
+    /// <summary>
+    /// Lays the device descriptions of the download-server stand-in (stubs/DownloadServer) into the program's store
+    /// path, as a download would, and turns downloading off.
+    /// </summary>
+    internal static class TestStore
+    {
+        internal static string DownloadServer => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DownloadServer");
+
+        internal static void LayDeviceDescriptions()
+        {
+            foreach (var file in Directory.GetFiles(DownloadServer, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(HALManager.StorePath, file.Substring(DownloadServer.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+            BALManager.PreventDownloading = true;
+        }
+
+        /// <summary>
+        /// A fresh, empty store path for the program's own files (XML cache, GCC folder).
+        /// </summary>
+        internal static string NewStorePath()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "kmm-test-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(path);
+            return path;
+        }
+    }
+}
