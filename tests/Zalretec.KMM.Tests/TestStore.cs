@@ -29,6 +29,19 @@ namespace Zalretec.KMM.Tests
         }
 
         /// <summary>
+        /// Points the motor database settings at the MariaDB that tests/db.sh started on this machine, or at a
+        /// closed port of this machine when the database shall be unreachable.
+        /// </summary>
+        internal static void UseMotorDatabase(bool reachable = true)
+        {
+            Environment.SetEnvironmentVariable("KMM_MOTORDB_SERVER", "127.0.0.1");
+            Environment.SetEnvironmentVariable("KMM_MOTORDB_PORT", reachable ? Environment.GetEnvironmentVariable("KMM_TEST_MOTORDB_PORT") ?? "3306" : "9");
+            Environment.SetEnvironmentVariable("KMM_MOTORDB_DATABASE", "motordb");
+            Environment.SetEnvironmentVariable("KMM_MOTORDB_USER", "kmm");
+            Environment.SetEnvironmentVariable("KMM_MOTORDB_PASSWORD", "kmm");
+        }
+
+        /// <summary>
         /// A fresh, empty store path for the program's own files (XML cache, GCC folder).
         /// </summary>
         internal static string NewStorePath()
