@@ -11,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.ComponentModel.DataAnnotations;
 using ReactiveUI;
+using DynamicData;
 using NodeNetwork.ViewModels;
 using NodeNetwork.Toolkit;
 using NodeNetwork.Toolkit.NodeList;

@@ -31,7 +31,7 @@ public class ConditionInstruction : Instruction
             var flankMask = string.Empty;
 
             for (int i = 0; i < conditions.Count; i++) {
-                all = (conditions[i] == DigitalInputState.DontCare ? "0" : "1") + all;
+                all = (conditions[i] == DigitalInputState.Ignore ? "0" : "1") + all;
                 setMask = (conditions[i] == DigitalInputState.High || conditions[i] == DigitalInputState.Rising ? "1" : "0") + setMask;
 
                 if (conditions[i] == DigitalInputState.Rising || conditions[i] == DigitalInputState.Falling) {

@@ -46,7 +46,7 @@ public class SetOutputInstruction : Instruction
                 flag0.Add("}");
                 break;
         }
-        if (DigOut1 != DigitalOutputState.Ignore && DigOut2 != DigitalOutputState.Ignore) {
+        if (DigOut1 != DigitalOutputState.Keep && DigOut2 != DigitalOutputState.Keep) {
             flag0.Add(string.Empty);
         }
 

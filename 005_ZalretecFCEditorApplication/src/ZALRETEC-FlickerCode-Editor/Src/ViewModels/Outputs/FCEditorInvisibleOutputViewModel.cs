@@ -1,12 +1,14 @@
 using Splat;
-using Zalretec.KMManager.Model;
-using Zalretec.KMManager.UI.WPF.FCEditor.Views;
+using Zalretec.FCEditor.Enumerations;
+using Zalretec.FCEditor.Interfaces;
+using Zalretec.FCEditor.ViewModels.Ports;
+using Zalretec.FCEditor.Views;
 using NodeNetwork.Toolkit.ValueNode;
 using NodeNetwork.ViewModels;
 using NodeNetwork.Views;
 using ReactiveUI;
 
-namespace Zalretec.KMManager.UI.WPF.FCEditor.ViewModels
+namespace Zalretec.FCEditor.ViewModels.Outputs
 {
     public class FCEditorInvisibleOutputViewModel<T> : ValueNodeOutputViewModel<T>
     {
@@ -21,7 +23,7 @@ namespace Zalretec.KMManager.UI.WPF.FCEditor.ViewModels
             {
                 PortType = type
             };
-            if (type == PortType.VariableReference)
+            if (type == PortType.Execution)
             {
                 PortPosition = PortPosition.Left;
             }

@@ -1,14 +1,15 @@
-using Zalretec.KMManager.UI.WPF.FCEditor.Views.Editors;
+using Zalretec.FCEditor.Interfaces;
+using Zalretec.FCEditor.Views.Editors;
 using NodeNetwork.Toolkit.ValueNode;
 using Splat;
 
-namespace Zalretec.KMManager.UI.WPF.FCEditor.ViewModels.Editors
+namespace Zalretec.FCEditor.ViewModels.Editors
 {
     public class TextEditorViewModel : ValueEditorViewModel<string>, IStringEditor
     {
         static TextEditorViewModel()
         {
-            Locator.CurrentMutable.Register(() => new NoteTextEditorView(), typeof(ReactiveUI.IViewFor<TextEditorViewModel>));
+            Locator.CurrentMutable.Register(() => new TextEditorView(), typeof(ReactiveUI.IViewFor<TextEditorViewModel>));
         }
 
         public TextEditorViewModel()

@@ -2,10 +2,11 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using ReactiveUI;
-using Zalretec.KMManager.UI.WPF.FCEditor.Models.Compiler;
-using Zalretec.KMManager.UI.WPF.FCEditor.Models.Compiler.Error;
+using Zalretec.FCEditor.Interfaces;
+using Zalretec.FCEditor.Models.Compiler;
+using Zalretec.FCEditor.Models.Compiler.Error;
 
-namespace Zalretec.KMManager.UI.WPF.FCEditor.ViewModels
+namespace Zalretec.FCEditor.ViewModels
 {
     public class CodeOutputViewModel : ReactiveObject
     {

@@ -1,5 +1,7 @@
-using Zalretec.KMManager.Model;
-using Zalretec.KMManager.UI.WPF.FCEditor.Views;
+using Zalretec.FCEditor.Enumerations;
+using Zalretec.FCEditor.Interfaces;
+using Zalretec.FCEditor.ViewModels.Ports;
+using Zalretec.FCEditor.Views;
 using NodeNetwork.Toolkit.ValueNode;
 using NodeNetwork.ViewModels;
 using NodeNetwork.Views;
@@ -8,7 +10,7 @@ using Splat;
 using System;
 using System.Linq;
 
-namespace Zalretec.KMManager.UI.WPF.FCEditor.ViewModels
+namespace Zalretec.FCEditor.ViewModels.Outputs
 {
     public class FCEditorOutputViewModel<T> : ValueNodeOutputViewModel<T>, IEnumeratedViewModel
     {
@@ -39,7 +41,7 @@ namespace Zalretec.KMManager.UI.WPF.FCEditor.ViewModels
             {
                 PortType = type
             };
-            if (type == PortType.VariableReference)
+            if (type == PortType.Execution)
             {
                 PortPosition = PortPosition.Left;
             }
