@@ -21,7 +21,7 @@ namespace Zalretec.KMM.Tests
         {
             foreach (var file in Directory.GetFiles(DownloadServer, "*", SearchOption.AllDirectories))
             {
-                var target = Path.Combine(HALManager.StorePath, file.Substring(DownloadServer.Length + 1));
+                var target = Path.Combine(HALManager.StorePath, Path.GetFileName(file)); // a download stores every file directly in the store path
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target, true);
             }

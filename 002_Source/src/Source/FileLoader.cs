@@ -66,7 +66,7 @@ namespace Zalretec.Loader
 			try
 			{
 				WebClient webClient = new WebClient();
-				using (Stream stream = webClient.OpenRead("http://google.com/generate_204"))
+				using (Stream stream = webClient.OpenRead(Environment.GetEnvironmentVariable("KMM_CONNECTIVITY_CHECK_URL") ?? System.Configuration.ConfigurationManager.AppSettings["KMM_CONNECTIVITY_CHECK_URL"] ?? "http://google.com/generate_204"))
 				{
 				}
 			}

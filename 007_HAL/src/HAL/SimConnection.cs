@@ -76,12 +76,12 @@ namespace Zalretec.KMAPI.HAL
 
         public bool SubscribeEvent(string trigger, byte numOfBytes)
         {
-            throw new NotSupportedException();
+            return true;
         }
 
         public bool UnsubscribeEvent(string trigger)
         {
-            throw new NotSupportedException();
+            return true;
         }
     }
 }

@@ -65,6 +65,25 @@ namespace Zalretec.KMM.Logic
         {
             try
             {
+                CreateDatasheet(device);
+                Process.Start(FilePath + FileName);
+
+                if (MyMessageBox.Show("Datasheet generated.\n\n Open location of the file?", "Generating Datasheet", MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.Yes)
+                {
+                    Process.Start(FilePath);
+                }
+            }
+            catch (Exception e)
+            {
+                MyMessageBox.Show("An error occured while generatig datasheet.\n\n" + e.Message, "Generating Datasheet", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+
+        }
+        /// <summary>
+        /// Fills the datasheet information of <paramref name="device"/> and writes its PDF to <see cref="FilePath"/>.
+        /// </summary>
+        internal static void CreateDatasheet(IDevice device)
+        {
                 GeneralInfos = null;
                 DriveSystemInfos = null;
                 ControllerInfos = null;
@@ -307,17 +326,6 @@ namespace Zalretec.KMM.Logic
                 FileName = FileNameStart + GeneralInfos.MainProductName.Replace(" ", "-") + FileNameEnding;
 
                 CreateDataSheetPdf();
-
-                if (MyMessageBox.Show("Datasheet generated.\n\n Open location of the file?", "Generating Datasheet", MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.Yes)
-                {
-                    Process.Start(FilePath);
-                }
-            }
-            catch (Exception e)
-            {
-                MyMessageBox.Show("An error occured while generatig datasheet.\n\n" + e.Message, "Generating Datasheet", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
-
         }
         private static void CreateDataSheetPdf()
         {
@@ -372,8 +380,6 @@ namespace Zalretec.KMM.Logic
             // Save the document
             Directory.CreateDirectory(FilePath);
             pdfRenderer.PdfDocument.Save(FilePath + FileName);
-
-            Process.Start(FilePath + FileName);
         }
         private static void CreateHeader(Section section)
         {

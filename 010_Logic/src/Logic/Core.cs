@@ -74,6 +74,8 @@ namespace Zalretec.KMM.Logic
 
             _DBManager = new DBManager(storePath);
             _DBManager.LogEvent += (sender, args) => LogEvent?.Invoke(sender, args);
+
+            LayCompilerFiles();
         }
 
         #endregion

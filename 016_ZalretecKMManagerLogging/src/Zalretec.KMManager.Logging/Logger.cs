@@ -15,7 +15,7 @@ namespace Zalretec.KMManager.Logging
 
         static Logger()
         {
-            LogFileDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Adlos\KannMOTION\LogFiles\";
+            LogFileDirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Adlos", "KannMOTION", "LogFiles") + Path.DirectorySeparatorChar;
             TxtLogFilePath = LogFileDirectoryPath + @"KMMNG_Log.txt";
             LastLogDateTime = default(DateTime);
             LastLogMessage = "";

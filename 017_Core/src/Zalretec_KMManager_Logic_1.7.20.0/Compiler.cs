@@ -9,8 +9,15 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 using Zalretec.IntelHexInterpreter;
-using Zalretec.KMManager.HW.API;
-using Zalretec.KMManager.Model;
+using Zalretec.KM.Framework.Interfaces.Devices;
+using Zalretec.KM.Framework.Sequencer;
+using Zalretec.KMAPI.BAL;
+using Zalretec.KMAPI.BAL.CANOpen;
+using Zalretec.KMAPI.HAL;
+using Zalretec.KMM.Logic;
+using Zalretec.KMM.Model.Enumerations;
+using Zalretec.KMM.Model.Exceptions;
+using Zalretec.KMM.Model.Interfaces;
 using Zalretec.KMManager.Logic.Properties;
 using Zalretec.KMManager.Logging;
 using Zalretec.Loader;
@@ -18,16 +25,17 @@ using ProgressWindowProject;
 
 namespace Zalretec.KMManager.Logic
 {
-    internal class Compiler
+    internal class Compiler(string storePath)
     {
         #region --- Constant fields ---
 
-        public static readonly string GCC_DIRECTORY = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Adlos\KannMOTION\GCC\";
-        public static readonly string MAKE_TEMPLATE_PATH = GCC_DIRECTORY + "makeTemplate.bat";
-        public static readonly string MAKE_FILE_PATH = GCC_DIRECTORY + "make.bat";
-        public static readonly string C_TEMPLATE_PATH_FLOWCHART = GCC_DIRECTORY + @"src\SequenceTemplateF.c";
-        public static readonly string C_FILE_PATH = GCC_DIRECTORY + @"src\Sequence.c";
-        public static readonly string HEX_FILE_PATH = GCC_DIRECTORY + "SPS_Sequence.hex";
+        public static readonly string MAKE_FILE_EXTENSION = Path.DirectorySeparatorChar == '\\' ? ".bat" : ".sh";
+        public readonly string GCC_DIRECTORY = Path.Combine(storePath, "GCC") + Path.DirectorySeparatorChar;
+        public string MAKE_TEMPLATE_PATH => GCC_DIRECTORY + "makeTemplate" + MAKE_FILE_EXTENSION;
+        public string MAKE_FILE_PATH => GCC_DIRECTORY + "make" + MAKE_FILE_EXTENSION;
+        public string C_TEMPLATE_PATH_FLOWCHART => Path.Combine(GCC_DIRECTORY, "src", "SequenceTemplateF.c");
+        public string C_FILE_PATH => Path.Combine(GCC_DIRECTORY, "src", "Sequence.c");
+        public string HEX_FILE_PATH => GCC_DIRECTORY + "SPS_Sequence.hex";
         public const int SPS_WRITE_TIMEOUT_MS = 5000;
 
         public const string REPLACEMENT_MAKE_PROCESSOR = "$PROCESSOR_TYPE$";
@@ -50,6 +58,7 @@ namespace Zalretec.KMManager.Logic
 
         #region --- Properties ---
         public string Output { get; private set; }
+        public double UsedSpsMemory { get; private set; }
         #endregion
 
         #region --- Fields, Private ---
@@ -68,7 +77,7 @@ namespace Zalretec.KMManager.Logic
 
         #region --- Methods, Private ---
 
-        private void PrepareBatchFile(Driver driver)
+        private void PrepareBatchFile(Firmware driver)
         {
             string batchContent;
 
@@ -78,20 +87,20 @@ namespace Zalretec.KMManager.Logic
             }
 
             //let linker script pass-thru
-            if (!System.IO.File.Exists(Compiler.GCC_DIRECTORY + driver.LinkerScript))
+            if (!System.IO.File.Exists(GCC_DIRECTORY + driver.LinkerScript))
             {
-                string localPath = Compiler.GCC_DIRECTORY + driver.LinkerScript;
+                string localPath = GCC_DIRECTORY + driver.LinkerScript;
                 string url = Settings.Default.LinkerScriptDownloadUrl + driver.LinkerScript;
                 Loader.Status status = FileLoader.LoadFile(localPath, url, false);
                 if (status == Loader.Status.Error)
                 {
-                    throw new FileLoadException("\nLinker script can't be found at \"" + Compiler.GCC_DIRECTORY + driver.LinkerScript + "\" and can't be downloaded!");
+                    throw new FileLoadException("\nLinker script can't be found at \"" + GCC_DIRECTORY + driver.LinkerScript + "\" and can't be downloaded!");
                 }
             }
 
             batchContent = batchContent.Replace(Compiler.REPLACEMENT_MAKE_PROCESSOR, driver.Processor);
             batchContent = batchContent.Replace(Compiler.REPLACEMENT_MAKE_LINKER_SCRIPT, driver.LinkerScript);
-            batchContent = batchContent.Replace(Compiler.REPLACEMENT_MAKE_USER_DEFINES, driver.Firmware.UserDefines);
+            batchContent = batchContent.Replace(Compiler.REPLACEMENT_MAKE_USER_DEFINES, driver.UserDefines);
 
             using (StreamWriter writer = new StreamWriter(new FileStream(MAKE_FILE_PATH, FileMode.Create)))
             {
@@ -100,7 +109,7 @@ namespace Zalretec.KMManager.Logic
             }
         }
 
-        private void ExtractMemorySpace(Driver driver)
+        private void ExtractMemorySpace(Firmware driver)
         {
             StreamReader reader = new StreamReader(new FileStream(GCC_DIRECTORY + driver.LinkerScript, FileMode.Open));
             string line;
@@ -170,7 +179,7 @@ namespace Zalretec.KMManager.Logic
             }
         }
 
-        private void PrepareCFiles(SequenceInC sequence, List<UserFeature> userFeatures)
+        private void PrepareCFiles(SequenceInC sequence, FeaturesEnum userFeatures)
         {
             string cFileContent;
 
@@ -209,9 +218,9 @@ namespace Zalretec.KMManager.Logic
             }
         }
 
-        private void CheckForNeededFunctionPointersForFwFeatures(string cFileContent, List<UserFeature> userFeatures)
+        private void CheckForNeededFunctionPointersForFwFeatures(string cFileContent, FeaturesEnum userFeatures)
         {
-            if (userFeatures.Contains(UserFeature.CAN_OPEN))
+            if (userFeatures.HasFlag(FeaturesEnum.CANOpenRxTxEnabled))
             {
                 if (Regex.Matches(cFileContent, FUNCTION_POINTER_NAME_CAN_RX).Count != 2 || Regex.Matches(cFileContent, FUNCTION_POINTER_NAME_CAN_TX).Count != 2)
                 {
@@ -219,7 +228,7 @@ namespace Zalretec.KMManager.Logic
                         "Refresh your C-file with the newest sequence template (see Sequence>New)");
                 }
             }
-            if (userFeatures.Contains(UserFeature.RS232))
+            if (userFeatures.HasFlag(FeaturesEnum.RS232RxEvent))
             {
                 if (Regex.Matches(cFileContent, FUNCTION_POINTER_NAME_232_RX).Count != 2)
                 {
@@ -227,7 +236,7 @@ namespace Zalretec.KMManager.Logic
                         "Refresh your C-file with the newest sequence template (see Sequence>New)");
                 }
             }
-            if (userFeatures.Contains(UserFeature.EVENT_100_MS))
+            if (userFeatures.HasFlag(FeaturesEnum._100msEvent))
             {
                 if (Regex.Matches(cFileContent, FUNCTION_POINTER_NAME_100_MS).Count != 2)
                 {
@@ -241,14 +250,14 @@ namespace Zalretec.KMManager.Logic
         {
             try
             {
-                File.Delete(Compiler.HEX_FILE_PATH);
+                File.Delete(HEX_FILE_PATH);
             }
             catch { }
 
             using (Process process = new Process())
             {
-                ProcessStartInfo startInfo = new ProcessStartInfo(Compiler.GCC_DIRECTORY + "make.bat");
-                startInfo.WorkingDirectory = Compiler.GCC_DIRECTORY;
+                ProcessStartInfo startInfo = MAKE_FILE_EXTENSION == ".bat" ? new ProcessStartInfo(MAKE_FILE_PATH) : new ProcessStartInfo("sh", "make.sh");
+                startInfo.WorkingDirectory = GCC_DIRECTORY;
                 startInfo.UseShellExecute = false;
                 startInfo.CreateNoWindow = true;
                 startInfo.RedirectStandardOutput = true;
@@ -258,11 +267,12 @@ namespace Zalretec.KMManager.Logic
                 process.Start();
                 process.WaitForExit();
 
-                if (!File.Exists(Compiler.HEX_FILE_PATH))
+                if (!File.Exists(HEX_FILE_PATH))
                 {
                     process.StandardOutput.ReadToEnd();
                     string errorOutput = process.StandardError.ReadToEnd();
-                    throw new ArgumentException(errorOutput.Substring(0, errorOutput.IndexOf("arm-none-eabi-gcc.exe:")));
+                    int errorEnd = errorOutput.IndexOf("arm-none-eabi-gcc.exe:");
+                    throw new ArgumentException(errorEnd < 0 ? errorOutput : errorOutput.Substring(0, errorEnd));
                 }
             }
         }
@@ -353,11 +363,11 @@ namespace Zalretec.KMManager.Logic
             hexReader.Dispose();
         }
 
-        private void TryWriteSpsLine(KMSystem device, UInt16 address, byte[] buffer)
+        private void TryWriteSpsLine(ICommunicator device, UInt16 address, byte[] buffer)
         {
             Task t = new Task(() =>
             {
-                while (!MotorControl.WriteSequence(device, address, buffer))
+                while (!Core.WriteSequence(device, address, buffer))
                 {
                     Task.Delay(200).Wait();
                 }
@@ -369,11 +379,11 @@ namespace Zalretec.KMManager.Logic
             }
         }
 
-        private void StartSequenceEraseOrFinishProgramming(KMSystem device, bool doStartErase)
+        private void StartSequenceEraseOrFinishProgramming(ICommunicator device, bool doStartErase)
         {
             Task t = new Task(() =>
             {
-                while (!MotorControl.StartSequenceEraseOrFinishProgramming(device, doStartErase))
+                while (!Core.StartSequenceEraseOrFinishProgramming(device, doStartErase))
                 {
                     Task.Delay(200).Wait();
                 }
@@ -385,11 +395,11 @@ namespace Zalretec.KMManager.Logic
             }
         }
 
-        private void SendHexFileAndVerify(KMSystem device, IProgress<ProgressReport> progress)
+        private void SendHexFileAndVerify(IDevice device, IProgress<ProgressReport> progress)
         {
-            if (device is SerialSystem)
+            if (device is SerialDriver)
             {
-                var sps = (SerialSystem)device;
+                var sps = (SerialDriver)device;
                 HexFile hexFile = LoadHexfile();
                 byte[] buffer = new byte[16];
 
@@ -476,7 +486,7 @@ namespace Zalretec.KMManager.Logic
                 {
                     if (line.Address >= _FlashStartAddress && line.Address <= _FlashEndAddress)//transmit only user sequence data, without other unnecessary stuff in the file
                     {
-                        buffer = MotorControl.ReadSequence(device, (UInt16)(line.Address - _FlashStartAddress));
+                        buffer = Core.ReadSequence(device, (UInt16)(line.Address - _FlashStartAddress));
                         for (int i = 0; i < line.Data.Length; i++)
                         {
                             if (buffer[i] != line.Data[i])
@@ -489,7 +499,7 @@ namespace Zalretec.KMManager.Logic
                         {
                             TryWriteSpsLine(device, (UInt16)(line.Address - _FlashStartAddress), line.Data);
                             sequenceIsDifferent = false;
-                            buffer = MotorControl.ReadSequence(device, (UInt16)(line.Address - _FlashStartAddress));
+                            buffer = Core.ReadSequence(device, (UInt16)(line.Address - _FlashStartAddress));
                             for (int i = 0; i < line.Data.Length; i++)
                             {
                                 if (buffer[i] != line.Data[i])
@@ -518,20 +528,20 @@ namespace Zalretec.KMManager.Logic
                     lastlineAddress = line.Address;
                     lastLineLength = line.ByteCount;
                 }
-                device.Driver.UsedSpsMemory = Math.Round(100d / _SpsFlashLength * (_SpsUsedEndAdress - _SpsFlashStartAddress), 1);
+                UsedSpsMemory = Math.Round(100d / _SpsFlashLength * (_SpsUsedEndAdress - _SpsFlashStartAddress), 1);
 
                 StartSequenceEraseOrFinishProgramming(sps, false);
             }
-            else if (device is CANOpenSystem)
+            else if (device is CANOpenDriver)
             {
-                var canOpen = (CANOpenSystem)device;
-                MotorControl.ProgramOrDeleteUserSeq(canOpen, Compiler.HEX_FILE_PATH, true);
+                var canOpen = (CANOpenDriver)device;
+                Core.ProgramOrDeleteUserSeq(canOpen, HEX_FILE_PATH, true);
             }
         }
 
         private void StoreCFile(string path)
         {
-            File.Copy(Compiler.C_FILE_PATH, path, true);
+            File.Copy(C_FILE_PATH, path, true);
         }
         #endregion
 
@@ -542,7 +552,7 @@ namespace Zalretec.KMManager.Logic
         /// </summary>
         /// <param name="system"></param>
         /// <param name="cSequence"></param>
-        public void SendSequence(KMSystem system, SequenceInC cSequence, IProgress<ProgressReport> progress)
+        public void SendSequence(IDevice system, SequenceInC cSequence, IProgress<ProgressReport> progress)
         {
             try
             {
@@ -550,9 +560,9 @@ namespace Zalretec.KMManager.Logic
                 {
                     progress.Report(new ProgressReport { CurrentProgress = 10, TotalProgress = 100, ProgressMessage = "Prepare files for compiler..." });
                 }
-                PrepareBatchFile(system.Driver);
-                ExtractMemorySpace(system.Driver);
-                PrepareCFiles(cSequence, system.Driver.SupportedFeatures);
+                PrepareBatchFile((Firmware)system.Firmware);
+                ExtractMemorySpace((Firmware)system.Firmware);
+                PrepareCFiles(cSequence, system.SupportedFeatures);
                 if (progress != null)
                 {
                     progress.Report(new ProgressReport { CurrentProgress = 20, TotalProgress = 100, ProgressMessage = "Start compiler..." });
@@ -562,7 +572,7 @@ namespace Zalretec.KMManager.Logic
                 {
                     progress.Report(new ProgressReport { CurrentProgress = 30, TotalProgress = 100, ProgressMessage = "Delete current sequence..." });
                 }
-                if (system is SerialSystem)
+                if (system is SerialDriver)
                 {
                     DeleteSequence(system);
                 }
@@ -578,7 +588,7 @@ namespace Zalretec.KMManager.Logic
                 {
                     progress.Report(new ProgressReport { CurrentProgress = 100, TotalProgress = 100, ProgressMessage = ex.Message });
                 }
-                throw new Model.CompilerErrorException(ex.Message, "Compiler Error");
+                throw new CompilerErrorException(ex.Message, "Compiler Error");
             }
         }
 
@@ -586,10 +596,10 @@ namespace Zalretec.KMManager.Logic
         /// Starts the flash erase operation on the device
         /// </summary>
         /// <param name="system"></param>
-        public void DeleteSequence(KMSystem system)
+        public void DeleteSequence(IDevice system)
         {
-            SerialSystem sps = system as SerialSystem;
-            CANOpenSystem canOpen = system as CANOpenSystem;
+            SerialDriver sps = system as SerialDriver;
+            CANOpenDriver canOpen = system as CANOpenDriver;
             if (sps != null)
             {
                 StartSequenceEraseOrFinishProgramming(sps, true);
@@ -598,7 +608,7 @@ namespace Zalretec.KMManager.Logic
             }
             else if (canOpen != null)
             {
-                MotorControl.ProgramOrDeleteUserSeq(canOpen, Compiler.HEX_FILE_PATH, false);//false = DeleteSeq
+                Core.ProgramOrDeleteUserSeq(canOpen, HEX_FILE_PATH, false);//false = DeleteSeq
             }
         }
 

@@ -117,7 +117,7 @@ namespace Zalretec.Formulator
                     if (s.ToUpper() == "X")
                     {
                         list[i] = value;
-                    } else if (double.TryParse(s, out double thisResult))
+                    } else if (double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double thisResult))
                     {
                         list[i] = thisResult;
                     }

@@ -24,13 +24,14 @@ namespace Zalretec.KMAPI.BAL
         private const int _RS232_IDENTIFY_RESP_LENGTH = 9;
         private const string _READ_DEVICE_INFO_STRING = "RI#0D";
 
-        private const string _RS232_DEVICE_LIST_XML_URL = "https://devices.example/download/comwatchtool/updatedata/DeviceList.xml";
+        private static string _RS232_DEVICE_LIST_XML_URL => _RS232_COM_XML_FILES_FOLDER_URL + _RS232_DEVICE_LIST_XML_NAME;
         private const string _RS232_DEVICE_LIST_XML_NAME = "DeviceList.xml";
-        private const string _RS232_COM_XML_FILES_FOLDER_URL = "https://devices.example/download/comwatchtool/updatedata/";
+        // download folder: setting KMM_BAL_DOWNLOAD_URL (environment variable, else appSettings entry), else the maker's server
+        private static string _RS232_COM_XML_FILES_FOLDER_URL => Environment.GetEnvironmentVariable("KMM_BAL_DOWNLOAD_URL") ?? System.Configuration.ConfigurationManager.AppSettings["KMM_BAL_DOWNLOAD_URL"] ?? "https://devices.example/download/comwatchtool/updatedata/";
 
-        internal const string _CANOPEN_DEVICE_LIST_XML_URL = "https://devices.example/download/comwatchtool/updatedata/CANOpen/DeviceListCanOpen.xml";
+        internal static string _CANOPEN_DEVICE_LIST_XML_URL => _CANOPEN_COM_XML_FILES_FOLDER_URL + _CANOPEN_DEVICE_LIST_XML_NAME;
         internal const string _CANOPEN_DEVICE_LIST_XML_NAME = "DeviceListCanOpen.xml";
-        internal static string _CANOPEN_COM_XML_FILES_FOLDER_URL => "https://devices.example/download/comwatchtool/updatedata/CANOpen/";
+        internal static string _CANOPEN_COM_XML_FILES_FOLDER_URL => _RS232_COM_XML_FILES_FOLDER_URL + "CANOpen/";
         #endregion private fields
 
         #region public properties

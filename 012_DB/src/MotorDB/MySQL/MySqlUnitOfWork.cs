@@ -6,6 +6,7 @@ namespace Zalretec.KMM.MotorDB.MySQL
         internal   const string _USER_PW  = "<db-password>";
         internal   const string _DATABASE = "<db-name>";
         internal   const string _SERVER   = "motordb.example";
+        internal   const string _PORT     = "3306";
 
         public MySqlBootloadersRepository            BootloadersRepository            { get; }
         public MySqlControllerBoardsRepository       ControllerBoardsRepository       { get; }
@@ -24,10 +25,11 @@ namespace Zalretec.KMM.MotorDB.MySQL
         public MySqlUnitOfWork()
         {
             MySql.Data.MySqlClient.MySqlConnectionStringBuilder builder = new MySql.Data.MySqlClient.MySqlConnectionStringBuilder();
-            builder.UserID = _USER_ID;
-            builder.Password = _USER_PW;
-            builder.Database = _DATABASE;
-            builder.Server = _SERVER;
+            builder.UserID = Setting("KMM_MOTORDB_USER", _USER_ID);
+            builder.Password = Setting("KMM_MOTORDB_PASSWORD", _USER_PW);
+            builder.Database = Setting("KMM_MOTORDB_DATABASE", _DATABASE);
+            builder.Server = Setting("KMM_MOTORDB_SERVER", _SERVER);
+            builder.Port = uint.Parse(Setting("KMM_MOTORDB_PORT", _PORT));
             MySql.Data.MySqlClient.MySqlConnection connection = new MySql.Data.MySqlClient.MySqlConnection(builder.ConnectionString);
 
             BootloadersRepository = new MySqlBootloadersRepository(connection);
@@ -50,6 +52,14 @@ namespace Zalretec.KMM.MotorDB.MySQL
             CommunicationInterfacesRepository.LogEvent += Repository_LogEvent;
             MotorDriversRepository = new MySqlMotorDriversRepository(connection);
             MotorDriversRepository.LogEvent += Repository_LogEvent;
+        }
+
+        /// <summary>
+        /// Liefert eine Verbindungseinstellung: Umgebungsvariable, sonst gleichnamiger appSettings-Eintrag, sonst der Standardwert.
+        /// </summary>
+        private static string Setting(string name, string defaultValue)
+        {
+            return System.Environment.GetEnvironmentVariable(name) ?? System.Configuration.ConfigurationManager.AppSettings[name] ?? defaultValue;
         }
 
         private void Repository_LogEvent(object sender, Zalretec.KM.Framework.Events.LogEventArgs args)

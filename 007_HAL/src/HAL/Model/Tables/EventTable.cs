@@ -60,7 +60,7 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 index += dataPoint.Size;
             }
 
-            EventReceived(this, data);
+            EventReceived?.Invoke(this, data);
         }
 
         public override string ToString()

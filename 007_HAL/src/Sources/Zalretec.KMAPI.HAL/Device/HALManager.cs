@@ -60,9 +60,10 @@ namespace Zalretec.KMAPI.HAL
 		private const string _IDENTIFY_STRING = "ID#0D";
 		private const int _IDENTIFY_RESP_LENGTH = 9;
 		private const string _READ_DEVICE_INFO_STRING = "RI#0D";
-		private const string _DEVICE_LIST_XML_URL = "https://updates.example/download/comwatchtool/updatedata/DeviceList.xml";
+		private static string _DEVICE_LIST_XML_URL => _COM_XML_FILES_FOLDER_URL + _DEVICE_LIST_XML_NAME;
 		private const string _DEVICE_LIST_XML_NAME = "DeviceList.xml";
-		private const string _COM_XML_FILES_FOLDER_URL = "https://updates.example/download/comwatchtool/updatedata/";
+		// download folder: setting KMM_HAL_DOWNLOAD_URL (environment variable, else appSettings entry), else the maker's server
+		private static string _COM_XML_FILES_FOLDER_URL => Environment.GetEnvironmentVariable("KMM_HAL_DOWNLOAD_URL") ?? System.Configuration.ConfigurationManager.AppSettings["KMM_HAL_DOWNLOAD_URL"] ?? "https://updates.example/download/comwatchtool/updatedata/";
 
 		/// <summary>
 		/// Returns the current internal storage path of the HALManager.
@@ -507,8 +508,8 @@ namespace Zalretec.KMAPI.HAL
 				else if (attribute.Name.LocalName.ToLower() == "info") output.Information = attribute.Value;
 				else if (attribute.Name.LocalName.ToLower() == "userlevel") output.UserLevel = ParseUserLevelFromHexNumber(attribute.Value);
 				else if (attribute.Name.LocalName.ToLower() == "caption") output.Information = attribute.Value;
-				else if (attribute.Name.LocalName.ToLower() == "hint") (output as CommandTable).Hint = attribute.Value;
-				else if (attribute.Name.LocalName.ToLower() == "warning") (output as CommandTable).Warning = attribute.Value;
+				else if (attribute.Name.LocalName.ToLower() == "hint") { if (output is CommandTable hintTable) hintTable.Hint = attribute.Value; }
+				else if (attribute.Name.LocalName.ToLower() == "warning") { if (output is CommandTable warningTable) warningTable.Warning = attribute.Value; }
 				else if (attribute.Name.LocalName.ToLower() == "controlsdata") reservedControlDataString = attribute.Value;
 				else if (attribute.Name.LocalName.ToLower() == "kmmtag") output.KMMTag = Enum.TryParse(attribute.Value, out KMMTag tagValue) ? tagValue : (KMMTag?)null;
 			}
@@ -677,7 +678,7 @@ namespace Zalretec.KMAPI.HAL
 					case "factorycolumn": output.FactorySettingColumn = attribute.Value; break;
 					case "unit": output.Unit = attribute.Value; break;
 					case "reset": output.NeedsReset = attribute.Value.ToLower() == "yes" || attribute.Value.ToLower() == "y"; break;
-					case "factor": if (output is NumericSettingPoint && float.TryParse(attribute.Value, out float factor)) (output as NumericSettingPoint).Factor = factor; break;
+					case "factor": if (output is NumericSettingPoint && float.TryParse(attribute.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float factor)) (output as NumericSettingPoint).Factor = factor; break;
 					case "digits": if (output is NumericSettingPoint && byte.TryParse(attribute.Value, out byte digits)) (output as NumericSettingPoint).Digits = digits; break;
 					case "formula": if (output is NumericSettingPoint) (output as NumericSettingPoint).Formula = attribute.Value; break;
 					case "access":
@@ -730,7 +731,7 @@ namespace Zalretec.KMAPI.HAL
 				{
 					if (attribute.Name.LocalName.ToLower() == "name") name = attribute.Value;
 					else if (attribute.Name.LocalName.ToLower() == "type") type = (DataType)Enum.Parse(typeof(DataType), attribute.Value);
-					else if (attribute.Name.LocalName.ToLower() == "factor") factor = float.Parse(attribute.Value);
+					else if (attribute.Name.LocalName.ToLower() == "factor") factor = float.Parse(attribute.Value, CultureInfo.InvariantCulture);
 					else if (attribute.Name.LocalName.ToLower() == "size") size = byte.Parse(attribute.Value);
 					else if (attribute.Name.LocalName.ToLower() == "unit") unit = attribute.Value;
 					else if (attribute.Name.LocalName.ToLower() == "formula") formula = attribute.Value;
@@ -860,7 +861,7 @@ namespace Zalretec.KMAPI.HAL
 			}
 			catch (Exception ex)
 			{
-				throw new UnknownDeviceException($"Device on COM{serialCommunicator.Identifier} doesn't response or response is invalid!", ex);
+				throw new UnknownDeviceException($"COM{serialCommunicator.Identifier}", $"Device on COM{serialCommunicator.Identifier} doesn't response or response is invalid!", ex);
 			}
 		}
 

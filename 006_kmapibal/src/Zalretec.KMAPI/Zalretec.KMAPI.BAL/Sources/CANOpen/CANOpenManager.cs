@@ -127,7 +127,7 @@ namespace Zalretec.KMAPI.BAL.CANOpen
                             point.KMMTag = Enum.TryParse(attribute.Value, out KMMTag tag) ? tag : null;
                             break;
                         case "factor":
-                            if (float.TryParse(attribute.Value, out float factor))
+                            if (float.TryParse(attribute.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float factor))
                                 point.Factor = factor;
                             break;
                         case "unit":
@@ -302,7 +302,7 @@ namespace Zalretec.KMAPI.BAL.CANOpen
                         break;
                     case "factor":
                         if (!(  point is NumericSettingPoint numericSetting &&
-                              float.TryParse(attribute.Value, out float factor)
+                              float.TryParse(attribute.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float factor)
                            ))
                             break;
                         numericSetting.Factor = factor;
@@ -511,6 +511,7 @@ namespace Zalretec.KMAPI.BAL.CANOpen
                     {
                         ParseDataObject(out PDORXTable pdoRxTable, xDo);
                         pdoRxTable.AssignDrive(driver);
+                        driver.PDORXDictionary.Add(driver.PDORXDictionary.Count, pdoRxTable);
                     }
                 }
                 else
@@ -537,6 +538,7 @@ namespace Zalretec.KMAPI.BAL.CANOpen
                     {
                         ParseDataObject(out PDOTXTable pdoTxTable, xDo);
                         pdoTxTable.AssignDrive(driver);
+                        driver.PDOTXDictionary.Add(driver.PDOTXDictionary.Count, pdoTxTable);
                     }
                 }
                 else
@@ -607,7 +609,7 @@ namespace Zalretec.KMAPI.BAL.CANOpen
             BALManager.Debug(String.Format("Complete identification of {0}", driver), null);
 
             // Check whether SDODictionary has SDO table 1018... If so, update the values and assign proper firmware number.
-            if (driver.SDODictionary[_IDENTIFY_SDO_INDEX] is SDOTable table)
+            if (driver.SDODictionary.TryGetValue(_IDENTIFY_SDO_INDEX, out var identity) && identity is SDOTable table)
             {
                 table.ForEach(s => s.Update());
                 try

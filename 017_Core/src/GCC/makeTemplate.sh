@@ -1,0 +1,4 @@
+# Make template of the user sequence (Linux): the KannMOTION Manager fills in the placeholders, writes make.sh and
+# runs it in this folder. Builds src/Sequence.c into SPS_Sequence.hex with the GNU Arm Embedded toolchain.
+arm-none-eabi-gcc -mcpu=$PROCESSOR_TYPE$ -mthumb -Os -ffreestanding -nostdlib -Isrc $USER_DEFINES$ -T $LINKER_SCRIPT$ -o SPS_Sequence.elf src/Sequence.c -lgcc || exit 1
+arm-none-eabi-objcopy -O ihex SPS_Sequence.elf SPS_Sequence.hex
