@@ -5,6 +5,7 @@ using Xunit;
 using Zalretec.KM.Framework.Interfaces.Devices.Serial;
 using Zalretec.KMAPI.HAL;
 using Zalretec.KMM.API;
+using Zalretec.KMM.Logic;
 using Zalretec.Loader;
 
 namespace Zalretec.KMM.Tests
@@ -151,6 +152,18 @@ namespace Zalretec.KMM.Tests
 
             Assert.Equal(_BOOTLOADER, found.Bootloader.FileName);
             Assert.Equal(0, process.ExitCode);
+        }
+
+        [Fact]
+        public void FirmwareUpdate_BootloaderExitCode_GivesKMCompilersMessage()
+        {
+            var bootloaderPath = Path.Combine(TestStore.DownloadServer, _BOOTLOADER);
+
+            var process = Process.Start(bootloaderPath, $"COM1 \"{Path.Combine(TestStore.NewStorePath(), "190082_V1.2.3.hex")}\" --hide");
+            process.WaitForExit();
+
+            // a Unix exit status keeps the low 8 bits of the code: -2 arrives as 254
+            Assert.Equal("File not found", KMCompiler.GetBootloaderErrorMessage(bootloaderPath, (sbyte)process.ExitCode));
         }
     }
 }

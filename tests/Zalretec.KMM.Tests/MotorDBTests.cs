@@ -92,7 +92,7 @@ namespace Zalretec.KMM.Tests
             Assert.Equal("Bootloader RS232", device.Bootloader.ArticleDesignation);
             Assert.Equal("TMC2209", device.MotorDriver.Designation);
             Assert.Equal(MicroSteps.Step256th, device.MotorDriver.MicroStepsVoltageMode.Last());
-            Assert.Equal("STM32F103RC", device.Firmware.Processor);
+            Assert.Equal("cortex-m3", device.Firmware.Processor);
             // firmware: the newest features row not newer than 1.2.3
             Assert.Equal("K17a_V12.ld", device.Firmware.LinkerScript);
             Assert.Equal(FeaturesEnum.UserSPS | FeaturesEnum.NonVolatileVariables | FeaturesEnum.ComCommand | FeaturesEnum._100msEvent,

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using ProgressWindowProject;
 using Zalretec.IntelHexInterpreter;
+using Zalretec.KM.Framework;
 using Zalretec.KM.Framework.Enumerations;
 using Zalretec.KM.Framework.Interfaces.ComObjects.Serial;
 using Zalretec.KM.Framework.Interfaces.Devices;
@@ -14,6 +16,7 @@ using Zalretec.KM.Framework.Sequencer;
 using Zalretec.KMAPI.BAL.CANOpen;
 using Zalretec.KMAPI.HAL;
 using Zalretec.KMManager.Logic;
+using Zalretec.KMM.Model.Devices;
 using Zalretec.KMM.Model.Enumerations;
 using Zalretec.KMM.Model.Exceptions;
 using Zalretec.KMM.Model.Interfaces;
@@ -229,11 +232,54 @@ namespace Zalretec.KMM.Logic
 
         /// <summary>
         /// Programs (<paramref name="doProgram"/>) or erases the sequence of a CANopen drive with the CAN bootloader, as
-        /// 015 MotorControl.ProgramOrDeleteUserSeq did. PLACEHOLDER of the bootloader work (issue 11).
+        /// 015 MotorControl.ProgramOrDeleteUserSeq did: the converter's port is handed to the bootloader program.
         /// </summary>
+        /// <exception cref="KMMCommunicationException">The bootloader is missing or returned an error code.</exception>
         internal static void ProgramOrDeleteUserSeq(CANOpenDriver system, string hexFilePath, bool doProgram)
         {
-            throw new NotImplementedException("The CAN bootloader path of the sequence is not joined yet.");
+            var converter = (CANOpenConverter)system.Converter;
+            string conPort = "COM" + converter.Identifier;
+            string arguments;
+            string argumentSalt;
+            try
+            {
+                // get bitrate
+                argumentSalt = string.Format("-CAN{0}", converter.TrackingList.Concat(converter.OnlineList).First(data => data.Command == "RA#0D")
+                    .First(dp => dp.Name.ToLower().Contains("bitrate")).Value);
+            }
+            catch
+            {
+                argumentSalt = "";  // for backwards compatibility of bootloader
+            }
+            if (doProgram)  // Program
+            {
+                arguments = string.Format("-Node={0}-igUSequ{1}", system.Identifier, argumentSalt);
+            }
+            else    // Erase
+            {
+                UserSize userSize = (system as ExtendedCANOpenControllerBoard)?.UserSize ?? UserSize.UserSizeAuto;
+                arguments = string.Format("-Node={0}{1}{2}", system.Identifier, userSize.GetDescription(), argumentSalt);
+            }
+
+            string bootloaderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zalretec", "KannMOTION", system.Bootloader.FileName);
+            converter.CloseConnection();
+            try
+            {
+                var process = Process.Start(bootloaderPath, doProgram ? conPort + " \"" + hexFilePath + "\" " + arguments : conPort + " " + arguments);
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                {
+                    throw new KMMCommunicationException("Programming failed! Bootloader returned error code [" + process.ExitCode + "]: \"" + KMCompiler.GetBootloaderErrorMessage(bootloaderPath, process.ExitCode) + "\".", "Programming failed");
+                }
+            }
+            catch (Win32Exception ex)
+            {
+                throw new KMMCommunicationException("No bootloader available for this driver.", "Programming failed", ex);
+            }
+            finally
+            {
+                converter.OpenConnection();
+            }
         }
 
         #endregion

@@ -20,23 +20,16 @@ using Zalretec.KM.Framework.Enumerations;
 using Zalretec.KM.Framework.Interfaces;
 using Zalretec.KM.Framework.Interfaces.Devices;
 using Zalretec.KM.Framework.Interfaces.ComObjects.Serial;
-using Zalretec.KM.Framework.ExtensionMethods;
-using Zalretec.KM.Framework.ExtensionMethods.Reflection;
-using Zalretec.KMAPI.BAL.Views;
 using Zalretec.KMAPI.HAL;
 using Zalretec.KMAPI.HAL.Model.DataPoints;
 using Zalretec.KMAPI.HAL.Model.SettingPoints;
-using Zalretec.KMM.Logic.Utilities;
 
 using Zalretec.KMM.UI.WPF.Interfaces;
-using Zalretec.KMM.UI.WPF.Models.DataPoints;
 using Zalretec.KMM.UI.WPF.Models.Enumerations;
-using Zalretec.KMM.UI.WPF.Models.Enumerations.DataFilter;
 using Zalretec.KMM.UI.WPF.Models.Visuals.DataPoints;
 using Zalretec.KMM.UI.WPF.Properties;
 using Zalretec.KMM.UI.WPF.ViewModels;
 
-using SettingsTable = Zalretec.KMM.Model.SettingsTable;
 
 
 
@@ -67,7 +60,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
         private Version _SequenceVersion;
         private byte? _SequenceMemoryUsage;
 
-        private bool _ShowTestFunctions = Settings.Default.CurrentAppMode == AppMode.Admin;
+        private bool _ShowTestFunctions = Properties.Settings.Default.CurrentAppMode == AppMode.Admin;
         private bool _IsTesting;
 
         private string _DeviceInfoStatusString = "";
@@ -107,6 +100,63 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
 
 
             SettingsCollection = other.SettingsCollection;
+        }
+
+        /// <summary>
+        /// Wraps a serial drive system for the UI: the live data tables, the drive commands (by their KMMTag, as
+        /// <see cref="VSerialControllerBoard"/> does) and the visual setting points.
+        /// </summary>
+        public VSerialDriveSystem(Model.Devices.SerialDriveSystem serialDriveSystem)
+            : base(serialDriveSystem)
+        {
+            // tables holding the live data shown by Update()
+            foreach (var table in TrackingList.Concat(OnlineList))
+            {
+                if (table.Any(p =>
+                    p.KMMTag == KMMTag.CurrentStateOfController
+                    || p.KMMTag == KMMTag.ErrorWord
+                    || p.KMMTag == KMMTag.Temperature
+                    || p.KMMTag == KMMTag.CurrentPosition
+                    || p.KMMTag == KMMTag.TotalRuntime
+                    || p.KMMTag == KMMTag.ErrorCounter
+                    || p.KMMTag == KMMTag.AnalogInputValue0
+                    || p.KMMTag == KMMTag.DigitalInputState))
+                {
+                    _UpdateList.Add(table);
+                }
+            }
+
+            // drive commands
+            var resetCommand = CommandsList.FirstOrDefault(c => c.KMMTag == KMMTag.CmdReset);
+            if (resetCommand != null)
+            {
+                _ResetFunction = () => resetCommand.Send();
+            }
+
+            var rotateCommand = CommandsList.FirstOrDefault(c => c.KMMTag == KMMTag.RotateCommand);
+            if (rotateCommand != null)
+            {
+                _RotateFunction = speed => rotateCommand.Send(speed.ToString());
+            }
+
+            var goToPositionCommand = CommandsList.FirstOrDefault(c => c.KMMTag == KMMTag.GoToPositionCommand);
+            if (goToPositionCommand != null)
+            {
+                _GoToPosFunction = (mode, position) => goToPositionCommand.Send(mode.ToString(), position.ToString());
+            }
+
+            var homingCommand = CommandsList.FirstOrDefault(c => c.KMMTag == KMMTag.HomingCommand);
+            if (homingCommand != null)
+            {
+                _HomingFunction = (mode, timeout, speed) => homingCommand.Send(mode.ToString(), timeout.ToString(), speed.ToString());
+            }
+
+            // settings
+            SettingsCollection = GenerateSettings(serialDriveSystem.Settings);
+            foreach (var sp in SettingsCollection)
+            {
+                linkStoreReset(sp);
+            }
         }
 
 		static void OpenWebsite(Uri uri)
@@ -798,7 +848,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
 
                         foreach(var c in dataString)
                         {
-                            if (Settings.Default.AllowedSequenceDescriptionChars.Contains(c))
+                            if (Properties.Settings.Default.AllowedSequenceDescriptionChars.Contains(c))
                                 sequenceString += c.ToString();
                         }
                         
@@ -833,7 +883,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
 
                         foreach (var c in headerString)
                         {
-                            if (Settings.Default.AllowedSequenceDescriptionChars.Contains(c))
+                            if (Properties.Settings.Default.AllowedSequenceDescriptionChars.Contains(c))
                                 SequenceHeader += c.ToString();
                         }
 

@@ -25,10 +25,10 @@ INSERT INTO ControllerBoards (ID, ArticleNumber, ArticleIndex, Designation, Desc
         UserInterface, Bootloader, MotorDriver, MicroController, RatedVoltage, MinVoltage, MaxVoltage, RatedCurrent,
         IO1, IO2, IO3, IO4, IO5, IO6, IO7, IO8, DatasheetLink) VALUES
     (1, 100401, 1, 'K17a-RS232', 'Controller board for NEMA17 motors', 'KMK17a', 1,
-        1, 1, 1, 'STM32F103RC', 24, 12, 48, 1500,
+        1, 1, 1, 'cortex-m3', 24, 12, 48, 1500,
         2, 4, 256, 0, 0, 0, 0, 0, 'https://www.product.example/downloads/K17a.pdf'),
     (2, 100402, 0, 'K17b-RS232', NULL, 'KMK17b', 2,
-        1, 1, 2, 'STM32F103RC', 24, 12, 48, 1000,
+        1, 1, 2, 'cortex-m3', 24, 12, 48, 1000,
         4, 0, 0, 0, 0, 0, 0, 0, '');
 
 INSERT INTO StepperMotors (ID, ArticleNumber, ArticleIndex, Designation, Description, ProductName, HoldingTorque,
@@ -70,10 +70,10 @@ INSERT INTO ControllerBoards (ID, ArticleNumber, ArticleIndex, Designation, Desc
         UserInterface, Bootloader, MotorDriver, MicroController, RatedVoltage, MinVoltage, MaxVoltage, RatedCurrent,
         IO1, IO2, IO3, IO4, IO5, IO6, IO7, IO8, DatasheetLink) VALUES
     (10, 100450, 0, 'CAN-Converter', 'Serial to CANopen converter', 'KMConverterCAN', 1,
-        10, 1, 0, 'STM32F105RC', 24, 9, 36, 100,
+        10, 1, 0, 'cortex-m3', 24, 9, 36, 100,
         0, 0, 0, 0, 0, 0, 0, 0, 'https://www.product.example/downloads/KMConverterCAN.pdf'),
     (11, 100411, 1, 'K17a-CANopen', 'Controller board for NEMA17 motors, CANopen', 'KMK17aCAN', 1,
-        10, 10, 1, 'STM32F103RC', 24, 12, 48, 1500,
+        10, 10, 1, 'cortex-m3', 24, 12, 48, 1500,
         2, 4, 256, 0, 0, 0, 0, 0, 'https://www.product.example/downloads/K17a-CANopen.pdf');
 
 INSERT INTO DriveSystems (ID, ArticleNumber, ArticleIndex, Designation, Description, ProductName, DataState,
@@ -85,7 +85,7 @@ INSERT INTO FwFeatures (ID, FirmwareArticleNumber, FirmwareVersion, LinkerScript
         fFeFillDummyFunc, fFeURAM_128B, fFeRS232RxEvent, fFe100msEvent, fFeSetPosition, fFeGetDrvParam,
         fFeFix24FuncSize, fFeCANfuncTXpure, fFeGenericCMD, fFeUNVRAM_28B) VALUES
     (10, 190121, 4352, '', '', 1, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0),
-    (11, 190131, 4608, 'K17a_CAN.ld', 'startup_stm32f10x_hd.s', 1, 8, 1, 1, 1, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 0, 0);
+    (11, 190131, 4608, 'K17a_V12.ld', 'startup_stm32f10x_hd.s', 1, 8, 1, 1, 1, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 0, 0);
 
 INSERT INTO HwFwCompatibilities (ID, ControllerBoard, FirmwareArticleNumber, FirmwareVersionMin, FirmwareVersionMax) VALUES
     (10, 10, 190121, 4096, 8191),

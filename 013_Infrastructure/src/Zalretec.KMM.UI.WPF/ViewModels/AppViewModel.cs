@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Xml.Linq;
+using Enumerations = Zalretec.KMM.UI.WPF.Models.Enumerations;
 
 namespace Zalretec.KMM.UI.WPF.ViewModels
 {

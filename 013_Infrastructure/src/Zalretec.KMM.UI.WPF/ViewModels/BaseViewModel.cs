@@ -9,6 +9,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Enumerations = Zalretec.KMM.UI.WPF.Models.Enumerations;
 
 namespace Zalretec.KMM.UI.WPF.ViewModels
 {

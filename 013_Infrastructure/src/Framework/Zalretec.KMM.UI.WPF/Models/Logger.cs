@@ -28,7 +28,7 @@ namespace Zalretec.KMM.UI.WPF.Models
         public static void SetDirectory(string directory) {
             if (string.IsNullOrEmpty(_LogDirectory)) {
                 _LogDirectory = directory;
-                LevelSwitch.MinimumLevel = Settings.Default.LogLevelDisplayed;
+                LevelSwitch.MinimumLevel = (LogEventLevel)Settings.Default.LogLevelDisplayed;
                 string fileDirectory = Path.Combine(_LogDirectory, "Logfile.log");
                 Log.Logger = new LoggerConfiguration()
                     .MinimumLevel.ControlledBy(LevelSwitch)

@@ -7,7 +7,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Enumerations
 {
     public static class EnumHandler
     {
-        public static string GetEnumDescription(Enum value)
+        public static string GetEnumDescription(this Enum value)
         {
             var fi = value.GetType().GetField(value.ToString());
 

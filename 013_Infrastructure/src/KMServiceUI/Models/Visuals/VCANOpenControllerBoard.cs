@@ -17,14 +17,9 @@ using Zalretec.KMM.UI.WPF.Interfaces;
 using Zalretec.KMAPI.HAL.Model.Tables;
 using Zalretec.KMAPI.HAL.Model.SettingPoints;
 using Zalretec.KM.Framework.Interfaces.Devices;
-using Zalretec.KMAPI.LLL.Model.Common;
 using Zalretec.KM.Framework.Enumerations;
 using Zalretec.KMM.UI.WPF.Models.Enumerations;
 using Zalretec.KMAPI.HAL.Model.DataPoints;
-using Zalretec.KM.Framework.Model.ComObjects.Serial.Parsers;
-using Zalretec.KM.Framework.Model.ComObjects.Serial.Delimiter;
-using Zalretec.KMAPI.HAL.Model.Bootloaders;
-using Zalretec.KM.Framework.TransportLayer;
 using Serilog;
 using Zalretec.KMM.Model.Devices;
 using Zalretec.KMM.Model.Enumerations;
@@ -591,6 +586,146 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
                 _ResetAction?.Invoke();
             }
         }
+
+        #region Live data (as VCANOpenDriveSystem, for the points of this board's update list)
+
+        private List<string> _ErrorsList = new List<string>();
+        private List<string> _DigitalInputsStatusList = new List<string>();
+        private ObservableCollection<KeyValuePair<string, string>> _AnalogInputCollection = new ObservableCollection<KeyValuePair<string, string>>();
+
+        public bool HasErrors { get { return ErrorsList.Count > 0; } }
+        public List<string> ErrorsList
+        {
+            get { return _ErrorsList; }
+            set
+            {
+                if (this.SetProperty(ref _ErrorsList, value))
+                {
+                    this.OnPropertyChanged(nameof(HasErrors));
+                }
+            }
+        }
+        public List<string> DigitalInputsStatusList
+        {
+            get { return _DigitalInputsStatusList; }
+            set { this.SetProperty(ref _DigitalInputsStatusList, value); }
+        }
+        public ObservableCollection<KeyValuePair<string, string>> AnalogInputCollection
+        {
+            get { return _AnalogInputCollection; }
+            private set { this.SetProperty(ref _AnalogInputCollection, value); }
+        }
+
+        public bool Ping()
+        {
+            if (IsKnown)
+            {
+                lock (this)
+                    return SDODictionary.Values.First().Points.First().Update();
+            }
+            return true;
+        }
+
+        public bool Update()
+        {
+            if (IsKnown)
+            {
+                bool updated = true;
+                List<string> errors = null;
+                lock (this)
+                {
+                    try
+                    {
+                        foreach (var datapoint in _UpdateList)
+                        {
+                            if (!datapoint.Update())
+                                throw new ApplicationException("Can't update selected device!");
+
+                            switch (datapoint.KMMTag)
+                            {
+                                case KMMTag.DgtlOutMoveStatus:
+                                    Status = datapoint.List != null && datapoint.List.ContainsKey((int)datapoint.Value) ? datapoint.List[(int)datapoint.Value] : "N/A";
+                                    break;
+                                case KMMTag.CriticalFailures:
+                                    if (errors == null)
+                                        errors = new List<string>();
+                                    if (datapoint is BitfieldDataPoint bfDp)
+                                    {
+                                        for (byte i = 0; i < bfDp.Size * 8; i++)
+                                        {
+                                            if (bfDp[i].Item2)
+                                            {
+                                                errors.Add(bfDp[i].Item1);
+                                                errors.Add("|");
+                                            }
+                                        }
+                                    }
+                                    break;
+                                case KMMTag.DevTemperature:
+                                    Temperature = datapoint.Value - (double)50;
+                                    break;
+                                case KMMTag.DevRuntime:
+                                    TotalRuntime = datapoint.Value / 3600d;
+                                    break;
+                                default:
+                                    break;
+                            }
+                        }
+                    }
+                    catch (ApplicationException)
+                    {
+                        if (errors == null)
+                            errors = new List<string>();
+                        errors.Add("COMError");
+                        errors.Add("|");
+                        updated = false;
+                    }
+                    if (errors != null)
+                    {
+                        if (errors.Count > 1)
+                            errors.RemoveAt(errors.Count - 1);
+                        ErrorsList = errors;
+                    }
+                }
+                return updated;
+            }
+            return true;
+        }
+
+        public void UpdateSequenceHeader()
+        {
+            if (SDODictionary.Values.Any(t => t.Points.Any(p => p.KMMTag == KMMTag.StoredProgramVersion)))
+            {
+                try
+                {
+                    var p = SDODictionary.Values.First(t => t.Points.Any(x => x.KMMTag == KMMTag.StoredProgramVersion)).Points.First(x => x.KMMTag == KMMTag.StoredProgramVersion);
+                    p.Update();
+                    ushort rawVersion = (ushort)((0xFFFF) & p.Value);
+                    SequenceVersion = new Version((rawVersion >> 12) & 0x0F, (rawVersion >> 8) & 0x0F, (byte)rawVersion);
+                }
+                catch (Exception) { }
+            }
+
+            if (SDODictionary.Values.Any(t => t.Points.Any(p => p.KMMTag == KMMTag.StoredProgram)))
+            {
+                try
+                {
+                    string header = string.Empty;
+                    foreach (var p in SDODictionary.Values.First(t => t.Points.Any(x => x.KMMTag == KMMTag.StoredProgram)).Points.Where(x => x.KMMTag == KMMTag.StoredProgram))
+                    {
+                        p.Update();
+                        foreach (var b in BitConverter.GetBytes((uint)p.Value))
+                        {
+                            header += Convert.ToChar(b).ToString();
+                        }
+                    }
+                    SequenceHeader = header.Replace("\x00", "");
+                }
+                catch (Exception) { }
+            }
+        }
+
+        #endregion
 
         bool IVisualControllerBoard.IsDriverReleased { get { return base.IsDriverReleased; } }
 

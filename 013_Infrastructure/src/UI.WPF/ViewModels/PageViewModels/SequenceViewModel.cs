@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Zalretec.FCEditor.Models.Sequencer;
 using Zalretec.KM.Framework.Sequencer;
 using Zalretec.KMAPI.HAL;
-using Zalretec.KMM.Messaging;
 using Zalretec.KMM.Model;
 using Zalretec.KMM.Model.Enumerations;
 using Zalretec.KMM.Model.Exceptions;
@@ -81,8 +80,8 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
         {
             get => _ChangeToFcEditorCommand ?? (_ChangeToFcEditorCommand = new RelayCommand(obj =>
             {
-                Settings.Default.SelectedSequenceEditor = SequenceEditor.FCEditor;
-                Mediator.Notify(MediatorToken.SequenceEditorChanged, SequenceEditor.FCEditor);
+                Settings.Default.SelectedSequenceEditor = SequenceEditor.FlowChartEditor;
+                Mediator.Notify(MediatorToken.SequenceEditorChanged, SequenceEditor.FlowChartEditor);
             }));
         }
 
@@ -434,17 +433,13 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                 try
                 {
                     KMCurrent.PersistToFlash = true;
-                    Core.ProgramSequence(sequence, (ProgressReport report) => { (progressIndicator as IProgress<ProgressReport>).Report(report); }, (IDevice)SelectedElement);
+                    byte memoryUsage = Core.ProgramSequence((IDevice)SelectedElement, sequence, progressIndicator);
+                    if (SelectedElement is IVisualControllerBoard visualControllerBoard)
+                    {
+                        visualControllerBoard.SequenceMemoryUsage = memoryUsage;
+                    }
                     KMCurrent.PersistToFlash = false;
                     progressWindow.Close();
-                }
-                catch (IMessageException iEx)
-                {
-                    progressWindow.Close();
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
-                    {
-                        MessageBox.Show(Application.Current.MainWindow, iEx.Message, iEx.Caption, MessageBoxButton.OK, MessageBoxImage.Error);
-                    }));
                 }
                 catch (FormatException ex)
                 {
@@ -494,6 +489,14 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                         MessageBox.Show(Application.Current.MainWindow, messageEx.Message, messageEx.Caption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     }));
                 }
+                catch (Exception messageException) when (messageException is IMessageException iEx)
+                {
+                    progressWindow.Close();
+                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    {
+                        MessageBox.Show(Application.Current.MainWindow, iEx.Message, iEx.Caption, MessageBoxButton.OK, MessageBoxImage.Error);
+                    }));
+                }
                 catch (Exception ex)
                 {
                     progressWindow.Close();
@@ -512,7 +515,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
         {
             if (_IsActive)
             {
-                ReloadCurrentSequence_EventHandler.Invoke(null, null);
+                ReloadCurrentSequence_EventHandler?.Invoke(null, null);
             }
         }
 

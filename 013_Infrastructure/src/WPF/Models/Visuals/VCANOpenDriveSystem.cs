@@ -13,7 +13,6 @@ using System.Windows.Interop;
 using System.IO;
 using System.Collections;
 using System.Runtime.CompilerServices;
-using System.ComponentModel.DataAnnotations;
 using Microsoft.Win32;
 using Serilog;
 using Zalretec.Framework;
@@ -34,7 +33,6 @@ using Zalretec.KMAPI.HAL.Model.Tables;
 using Zalretec.KMM.Model;
 using Zalretec.KMM.Model.Devices;
 using Zalretec.KMM.UI.WPF.Properties;
-using Zalretec.KMAPI.HAL.Model.QueryTables;
 using Zalretec.KMM.UI.WPF.Models.Visuals.DataPoints;
 using Zalretec.KMM.Model.Enumerations;
 using Zalretec.KM.Framework;
@@ -908,7 +906,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
                                             if (digitalInput == null)
                                                 digitalInput = new List<string>();
 
-                                            if (datapoint.Type == DataType.U8)
+                                            if (datapoint.Type == DataType.UINT8)
                                             {
                                                 byte inputs = (byte)datapoint.Value;
                                                 System.Collections.BitArray diInputs = new System.Collections.BitArray(new byte[] { inputs });
@@ -1034,7 +1032,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
             {
                 if (IsCia402)
                 {
-                    if (CiaState == CanStatusWordStates.InOperationEnabled)
+                    if (CiaState == CanStatusWordStates.OperationEnabled)
                     {
                         SDODictionary.Values.First(s => s.Index == 0x6060).Points.First().Write(3);
                         Task.Delay(100).Wait();
@@ -1071,7 +1069,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
             {
                 if (IsCia402)
                 {
-                    if (CiaState == CanStatusWordStates.InOperationEnabled)
+                    if (CiaState == CanStatusWordStates.OperationEnabled)
                     {
                         SDODictionary.Values.First(s => s.Index == 0x6060).Points.First().Write(1);
                         Task.Delay(100).Wait();
@@ -1102,7 +1100,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
             {
                 if (IsCia402)
                 {
-                    if (CiaState == CanStatusWordStates.InOperationEnabled)
+                    if (CiaState == CanStatusWordStates.OperationEnabled)
                     {
                         SDODictionary.Values.First(s => s.Index == 0x6060).Points.First().Write(0xFFFFFFFF);
                         Task.Delay(100).Wait();
@@ -1135,7 +1133,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
             {
                 if (IsCia402)
                 {
-                    if (CiaState == CanStatusWordStates.InOperationEnabled)
+                    if (CiaState == CanStatusWordStates.OperationEnabled)
                     {
                         SDODictionary.Values.First(s => s.Index == 0x6060).Points.First().Write(0xFFFFFFFF);
                         Task.Delay(100).Wait();
@@ -1189,7 +1187,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
             {
                 if (IsCia402)
                 {
-                    if (CiaState == CanStatusWordStates.InOperationEnabled)
+                    if (CiaState == CanStatusWordStates.OperationEnabled)
                     {
                         SDODictionary.Values.First(s => s.Index == 0x6060).Points.First().Write(0xFFFFFFFF);
                         Task.Delay(100).Wait();

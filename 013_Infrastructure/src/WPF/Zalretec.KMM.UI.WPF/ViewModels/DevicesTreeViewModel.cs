@@ -1,7 +1,6 @@
 using Zalretec.Framework;
 using Zalretec.KM.Framework.Exceptions;
 using Zalretec.KM.Framework.Interfaces.Devices;
-using Zalretec.KM.Framework.Interfaces.Devices.CANOpen;
 using Zalretec.KMM.Model;
 using Zalretec.KMM.Model.Devices;
 using Zalretec.KMM.Model.Interfaces;
@@ -63,7 +62,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels
         {
             Core.NewDeviceEvent += Core_NewDeviceEvent;
 
-            Mediator.Subscribe(MediatorToken.AppModeChanged, (obj) => DevicesCollection.ForEach((d) => d.ShowAdminFunctions = (AppMode)obj >= AppMode.Administrator));
+            Mediator.Subscribe(MediatorToken.AppModeChanged, (obj) => DevicesCollection.ForEach((d) => d.ShowAdminFunctions = (AppMode)obj >= AppMode.Admin));
             Mediator.Subscribe(MediatorToken.SearchNewDevices, (obj) => _Dispatcher.Invoke(() => SearchNewDevices()));
             Mediator.Subscribe(MediatorToken.DisconnectDevice, (obj) =>
             {

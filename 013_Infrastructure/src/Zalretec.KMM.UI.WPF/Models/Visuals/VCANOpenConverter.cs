@@ -11,7 +11,6 @@ using System.Windows;
 using Zalretec.Framework;
 using Zalretec.KM.Framework;
 using Zalretec.KM.Framework.Enumerations;
-using Zalretec.KM.Framework.Enumerations.SettingPoints;
 using Zalretec.KM.Framework.Interfaces;
 using Zalretec.KM.Framework.Interfaces.Devices;
 using Zalretec.KM.Framework.Interfaces.ComObjects.Serial;
@@ -23,7 +22,6 @@ using Zalretec.KMAPI.HAL.Model.Tables;
 using Zalretec.KMAPI.HAL.Model.SettingPoints;
 using Zalretec.KMAPI.HAL.Model.DataPoints;
 using Zalretec.KMM.Model;
-using Zalretec.KMM.Model.Attributes;
 using Zalretec.KMM.Model.Devices;
 using Zalretec.KMM.Model.Enumerations;
 using Zalretec.KMM.Model.Serial;
@@ -218,7 +216,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
 			get { return _ShowTestFunctions; }
 			set { SetProperty(ref _ShowTestFunctions, value); }
 		}
-		private bool _ShowTestFunctions = Settings.Default.CurrentAppMode == AppMode.Admin;
+		private bool _ShowTestFunctions = Properties.Settings.Default.CurrentAppMode == AppMode.Admin;
 
 		public bool IsTesting
 		{
@@ -481,6 +479,25 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
 			{
 				MyMessageBox.Show("Changing bitrate not available.", "Change Bitrate", MessageBoxButton.OK, MessageBoxImage.Information);
 			}
+		}
+
+		/// <summary>
+		/// Reads the CAN bitrate of the converter from its tracking or online data
+		/// (the data point tagged CAN_BITRATE, else the one named "bitrate").
+		/// </summary>
+		/// <returns>The bitrate, or <see cref="CanBitrates.Unknown"/> if the converter doesn't tell it.</returns>
+		private CanBitrates GetBitrate()
+		{
+			var table = TrackingList.Concat(OnlineList).FirstOrDefault(t => t.Any(dp => dp.KMMTag == KMMTag.CAN_BITRATE))
+				?? TrackingList.Concat(OnlineList).FirstOrDefault(t => t.Any(dp => dp.Name.ToLower().Contains("bitrate")));
+			var point = table?.FirstOrDefault(dp => dp.KMMTag == KMMTag.CAN_BITRATE) ?? table?.FirstOrDefault(dp => dp.Name.ToLower().Contains("bitrate"));
+
+			if (point == null || !table.Update())
+			{
+				return CanBitrates.Unknown;
+			}
+
+			return (CanBitrates)(point is EnumDataPoint enumPoint ? enumPoint.GetParsedValue().Item1 : Convert.ToInt32(point.Value));
 		}
 
 		public void ChangeBitrate(CanBitrates bitrate)

@@ -1,6 +1,7 @@
 using Zalretec.KM.Framework.Interfaces;
 using Zalretec.KM.Framework.Interfaces.Devices;
 using Zalretec.KM.Framework.Interfaces.Devices.Serial;
+using Zalretec.KM.Framework.Interfaces.Devices.Bus.CANOpen;
 using Zalretec.KMAPI.BAL;
 using Zalretec.KMAPI.HAL;
 using Zalretec.KMM.Logic;

@@ -310,7 +310,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
 							LogLevel logLevel = (LogLevel)obj;
 
 							Properties.Settings.Default.LogLevelDisplayed = logLevel;
-							Logger.LevelSwitch.MinimumLevel = logLevel;
+							Logger.LevelSwitch.MinimumLevel = (Serilog.Events.LogEventLevel)logLevel;
 						}
 					})
 					);

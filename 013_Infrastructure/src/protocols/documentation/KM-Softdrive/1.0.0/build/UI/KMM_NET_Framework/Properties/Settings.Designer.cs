@@ -269,5 +269,14 @@ namespace Zalretec.KMM.UI.WPF.Properties
         {
             get { return (string)this["OldCanOpenComProtocolLink"]; }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<?xml version=\"1.0\" encoding=\"utf-16\"?>\r\n<ArrayOfUnsignedInt xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" />")]
+        public global::System.Collections.Generic.List<uint> AutoSearchDevices
+        {
+            get { return (global::System.Collections.Generic.List<uint>)this["AutoSearchDevices"]; }
+            set { this["AutoSearchDevices"] = value; }
+        }
     }
 }
