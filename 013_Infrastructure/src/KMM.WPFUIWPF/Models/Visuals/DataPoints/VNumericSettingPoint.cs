@@ -211,26 +211,32 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals.DataPoints
             switch(DataType)
             {
                 case DataType.Int8:
+                case DataType.SByte:
                     value = Math.Max(value, String.IsNullOrEmpty(Formula) ? SByte.MinValue * Factor : Formulator.Formulator.ApplyFormula(-128, Formula));
                     value = Math.Min(value, String.IsNullOrEmpty(Formula) ? SByte.MaxValue * Factor : Formulator.Formulator.ApplyFormula(127, Formula));
                     break;
                 case DataType.UInt8:
+                case DataType.UByte:
                     value = Math.Max(value, String.IsNullOrEmpty(Formula) ? Byte.MinValue * Factor : Formulator.Formulator.ApplyFormula(0, Formula));
                     value = Math.Min(value, String.IsNullOrEmpty(Formula) ? Byte.MaxValue * Factor : Formulator.Formulator.ApplyFormula(255, Formula));
                     break;
                 case DataType.Int16:
+                case DataType.SShort:
                     value = Math.Max(value, String.IsNullOrEmpty(Formula) ? Int16.MinValue * Factor : Formulator.Formulator.ApplyFormula(-32768, Formula));
                     value = Math.Min(value, String.IsNullOrEmpty(Formula) ? Int16.MaxValue * Factor : Formulator.Formulator.ApplyFormula(32767, Formula));
                     break;
                 case DataType.UInt16:
+                case DataType.UShort:
                     value = Math.Max(value, String.IsNullOrEmpty(Formula) ? UInt16.MinValue * Factor : Formulator.Formulator.ApplyFormula(0, Formula));
                     value = Math.Min(value, String.IsNullOrEmpty(Formula) ? UInt16.MaxValue * Factor : Formulator.Formulator.ApplyFormula(65535, Formula));
                     break;
                 case DataType.Int32:
+                case DataType.SInteger:
                     value = Math.Max(value, String.IsNullOrEmpty(Formula) ? Int32.MinValue * Factor : Formulator.Formulator.ApplyFormula(-2147483648, Formula));
                     value = Math.Min(value, String.IsNullOrEmpty(Formula) ? Int32.MaxValue * Factor : Formulator.Formulator.ApplyFormula(2147483647, Formula));
                     break;
                 case DataType.UInt32:
+                case DataType.UInteger:
                     value = Math.Max(value, String.IsNullOrEmpty(Formula) ? UInt32.MinValue * Factor : Formulator.Formulator.ApplyFormula(0, Formula));
                     value = Math.Min(value, String.IsNullOrEmpty(Formula) ? UInt32.MaxValue * Factor : Formulator.Formulator.ApplyFormula(4294967295, Formula));
                     break;
