@@ -41,8 +41,10 @@ namespace Zalretec.KMM.Logic
                     default: return "ERROR! Unknown error code";
                 }
             }
-            else if (bootloader.Contains("RS485") || bootloader.Contains("190108"))
+            else if (bootloader.Contains("RS485") || bootloader.Contains("190108") || bootloader.Contains("CAN") || bootloader.Contains("190109"))
             {
+                // the CAN bootloader knows the codes of the RS485 bootloader and four more
+                bool can = !bootloader.Contains("RS485") && !bootloader.Contains("190108");
                 switch (errorCode)
                 {
                     case 0: return "No error";
@@ -63,35 +65,10 @@ namespace Zalretec.KMM.Logic
                     case -15: return "eMS_ERR_NoFileinMem";
                     case -16: return "eMS_ERR_HW_ID";
                     case -17: return "eMS_ERR_Verify";
-                    default: return "ERROR! Unknown error code";
-                }
-            }
-            else if (bootloader.Contains("CAN") || bootloader.Contains("190109"))
-            {
-                switch (errorCode)
-                {
-                    case 0: return "No error";
-                    case -1: return "eMS_ERR_OUTofRange";
-                    case -2: return "Parameter is write protected";
-                    case -3: return "Command not accepted";
-                    case -4: return "Command not known";
-                    case -5: return "Parameter is not known";
-                    case -6: return "Action failed";
-                    case -7: return "no connection";
-                    case -8: return "Wrong checksum";
-                    case -9: return "No Acknowledge";
-                    case -10: return "No access to COM-port";
-                    case -11: return "eMS_ERR_CANDEVICE";
-                    case -12: return "eMS_ERR_ANSWER_LENGTH";
-                    case -13: return "eMS_ERR_uC_Rev_ID";
-                    case -14: return "eMS_ERR_App_Call_Param";
-                    case -15: return "eMS_ERR_NoFileinMem";
-                    case -16: return "eMS_ERR_HW_ID";
-                    case -17: return "eMS_ERR_Verify";
-                    case -30: return "eMS_ERR_USERBREAK";
-                    case -31: return "eMS_ERR_UNSPECIFIED";
-                    case -32: return "eMS_ERR_CAN_ERROR_COUNTER";
-                    case -33: return "eMS_ERR_FileNotFound";
+                    case -30 when can: return "eMS_ERR_USERBREAK";
+                    case -31 when can: return "eMS_ERR_UNSPECIFIED";
+                    case -32 when can: return "eMS_ERR_CAN_ERROR_COUNTER";
+                    case -33 when can: return "eMS_ERR_FileNotFound";
                     default: return "ERROR! Unknown error code";
                 }
             }
