@@ -51,6 +51,7 @@ namespace Zalretec.Stubs.Drive
         public int Index;
         public string Type;
         public bool ReadOnly;
+        public bool NeedsReset;
         public uint Default;
         public HashSet<uint> ListKeys;
     }
@@ -96,6 +97,7 @@ namespace Zalretec.Stubs.Drive
                     Index = int.Parse(x.Attribute("Index").Value),
                     Type = (string)x.Attribute("Type"),
                     ReadOnly = ((string)x.Attribute("Access") ?? "RW").ToUpperInvariant() == "RO",
+                    NeedsReset = ((string)x.Attribute("Reset") ?? "no").ToLowerInvariant() == "yes",
                     Default = uint.Parse((string)x.Attribute("Default") ?? "0", CultureInfo.InvariantCulture),
                     ListKeys = x.Attribute("List") == null ? null
                         : new HashSet<uint>(x.Attribute("List").Value.Split(';').Where(e => e.Contains(':')).Select(e => uint.Parse(e.Split(':')[0])))

@@ -136,6 +136,9 @@ namespace Zalretec.Stubs.Drive
         /// <summary>Counts the erases of the sequence flash.</summary>
         public int FlashErases { get; private set; }
 
+        /// <summary>Set by writing a setting marked Reset="yes", cleared by a restart (bit NewStartNeeded of L0-Drv:InfoBits).</summary>
+        public bool NewStartNeeded { get; private set; }
+
         /// <summary>Counts the restarts (CmdReset).</summary>
         public int Restarts { get; private set; }
 
@@ -287,6 +290,7 @@ namespace Zalretec.Stubs.Drive
                     foreach (var entry in StoredRegisters) Registers[entry.Key] = entry.Value;
                     Stop(0);
                     FlashState = SequenceFlashState.Locked;
+                    NewStartNeeded = false;
                     Restarts++;
                     break;
 
@@ -349,6 +353,7 @@ namespace Zalretec.Stubs.Drive
             if (value > max || (setting.ListKeys != null && setting.Type == "Enumeration" && !setting.ListKeys.Contains(value)))
                 return STATUS_OUT_OF_RANGE;
             Registers[index] = value;
+            NewStartNeeded |= setting.NeedsReset;
             return STATUS_OK;
         }
 
@@ -423,6 +428,7 @@ namespace Zalretec.Stubs.Drive
                 case "AnalogInputValue0": return AnalogInputMillivolt;
                 case "SupplyVoltage": return (long)Math.Round(SupplyVoltage * 5); // comXML formula x*0.2
             }
+            if (record.Name == "L0-Drv:InfoBits") return NewStartNeeded ? 1 : 0; // bit 0: NewStartNeeded
             return record.Name == "Production date" ? ProductionDate : 0;
         }
 

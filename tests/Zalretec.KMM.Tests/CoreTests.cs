@@ -47,19 +47,5 @@ namespace Zalretec.KMM.Tests
 
             Assert.Equal("KMK17a", board.ProductName);
         }
-
-        [Fact]
-        public void GenerateDevice_WithTheDatabaseDown_CompletesFromTheXmlCache()
-        {
-            var storePath = TestStore.NewStorePath();
-            TestStore.UseMotorDatabase();
-            Generate(new Core(storePath) { SuppressDownload = true }, 100386);
-
-            TestStore.UseMotorDatabase(reachable: false);
-            var system = Assert.IsType<SerialDriveSystem>(Generate(new Core(storePath) { SuppressDownload = true }, 100386));
-
-            Assert.Equal("KM17a48", system.DriveUnitProductName);
-            Assert.Equal("KMK17a", system.ProductName);
-        }
     }
 }

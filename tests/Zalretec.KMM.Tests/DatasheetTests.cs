@@ -17,10 +17,7 @@ namespace Zalretec.KMM.Tests
         public DatasheetTests()
         {
             TestStore.UseMotorDatabase();
-            var media = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zalretec", "KannMOTION Manager", "Media");
-            Directory.CreateDirectory(media);
-            foreach (var file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Media")))
-                File.Copy(file, Path.Combine(media, Path.GetFileName(file)), true);
+            new Core(TestStore.NewStorePath()); // lays the datasheet's images, as at the program's start
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace Zalretec.KMM.Tests
             Assert.Equal(100386u, (uint)ri[2].Value >> 8);
             Assert.Equal(2, found.OnlineList.Count);
             Assert.Contains(found.CommandsList, c => c.KMMTag == KMMTag.RotateCommand);
-            Assert.Equal(5, found.Settings.Count);
+            Assert.Equal(6, found.Settings.Count);
         }
 
         [Fact]

@@ -11,7 +11,6 @@ using Zalretec.KMAPI.BAL;
 using Zalretec.KMAPI.HAL.Model.DataPoints;
 using Zalretec.KMAPI.HAL.Model.SettingPoints;
 using Zalretec.KMAPI.HAL.Model.Tables;
-using Zalretec.KMM.API;
 using Zalretec.Stubs.Drive;
 
 namespace Zalretec.KMM.Tests
@@ -61,20 +60,37 @@ namespace Zalretec.KMM.Tests
             Assert.Equal(_Drive.SerialNumber, _Driver.SerialNumber);
         }
 
+        /// <summary>
+        /// The restart question of the Configuration page: bit NewStartNeeded of L0-Drv:InfoBits, read as
+        /// ConfigurationViewModel.ResetNeeded reads it.
+        /// </summary>
+        private bool RestartAsked()
+        {
+            var table = _Driver.OnlineList.First(t => t.Any(p => p.Name.ToLower().Contains("l0-drv:infobits")));
+            Assert.True(table.Update());
+            var bits = (Bitfield8DataPoint)table.First(p => p.Name.ToLower().Contains("l0-drv:infobits"));
+            return bits[bits.BitNames.First(b => b.Value.ToLower() == "newstartneeded").Key].Item2;
+        }
+
         [Fact]
-        public void OnlineTable_GivesTheDrivesPositionAndTemperature_ScaledByTheComXml()
+        public void OnlineTable_GivesTheDrivesPositionTemperatureAndInputs_AsTheVisualsReadThem()
         {
             _Drive.Position = -1234;
             _Drive.TemperatureCelsius = 47;
+            _Drive.DigitalInputs = 0x05;
 
             var position = (NumericalDataPoint<int>)Online(KMMTag.CurrentPosition);
             var temperature = (NumericalDataPoint<byte>)Online(KMMTag.Temperature);
+            var inputs = (BitfieldDataPoint)Online(KMMTag.DigitalInputState);
 
-            Assert.Equal(-1234, position.Value);
-            Assert.Equal(-123.4, position.GetFormatedValue(), 3);
+            // raw 0.1°: the drive-system visual divides it by 10 for the positioning unit degree
+            Assert.Equal(-1234.0, position.GetFormatedValue(), 3);
             Assert.Equal(87, temperature.GetParsedValue());
             Assert.Equal(47.0, temperature.GetFormatedValue(), 3);
             Assert.Equal(24.0, ((NumericalDataPoint<byte>)Online(KMMTag.SupplyVoltage)).GetFormatedValue(), 3);
+            // the visuals list the bits named DI_…
+            Assert.Equal(new[] { "DI_1:True", "DI_2:False", "DI_3:True", "DI_4:False", "DI_5:False" }, Enumerable.Range(0, 8)
+                .Select(i => inputs[(byte)i]).Where(b => b.Item1.Contains("DI")).Select(b => $"{b.Item1}:{b.Item2}"));
         }
 
         [Fact]
@@ -88,10 +104,15 @@ namespace Zalretec.KMM.Tests
             Assert.Equal(120.5, speed.FormattedValue, 3);
             Assert.Equal(1205u, _Drive.Registers[2]);
 
+            Assert.False(RestartAsked());
+
             Command(KMMTag.CmdStoreParameter).Send();
             speed.Write(100.0);
+            _Driver.Settings.Single(s => s.Name == "Step mode").Write(2);
+            Assert.True(RestartAsked());
             Command(KMMTag.CmdReset).Send();
             Assert.Equal(1205u, speed.Update());
+            Assert.False(RestartAsked());
         }
 
         [Fact]
@@ -106,13 +127,15 @@ namespace Zalretec.KMM.Tests
         [Fact]
         public void MotionCommands_ByKMMTag_ShowInTheNextDataUpdate()
         {
-            Command(KMMTag.GoToPositionCommand).Send("1", "900");
-            Assert.Equal(900, Online(KMMTag.CurrentPosition).Value);
+            // degree: VSerialDriveSystem.GoToPosition(123.4f) sends 1234 and reads 1234 back as 123.4
+            Assert.Equal(1u, _Driver.Settings.Single(s => s.KMMTag == KMMTag.DriveUnitSetting).Update());
+            Command(KMMTag.GoToPositionCommand).Send("1", "1234");
+            Assert.Equal(1234, Online(KMMTag.CurrentPosition).Value);
 
             Command(KMMTag.RotateCommand).Send("-1000");
             System.Threading.Thread.Sleep(100);
             Assert.Equal(Tuple.Create(1, "Rotating"), Online(KMMTag.CurrentStateOfController).Value);
-            Assert.True((int)Online(KMMTag.CurrentPosition).Value < 900);
+            Assert.True((int)Online(KMMTag.CurrentPosition).Value < 1234);
 
             Command(KMMTag.HomingCommand).Send("33", "1000", "-20");
             Assert.Equal(0, Online(KMMTag.CurrentPosition).Value);
@@ -132,17 +155,6 @@ namespace Zalretec.KMM.Tests
             Command(KMMTag.GoToPositionCommand).Send("1", "450");
 
             Assert.Equal(450, positionReached.DataPoints[0].Value);
-        }
-
-        [Fact]
-        public void SimulatedDevice_AcceptsAnEventSubscription()
-        {
-            var api = new APIManager { SuppressDownload = true };
-            ISerialCommunicator found = null;
-            api.DeviceFound += (s, d) => found = d;
-            api.GenerateDevice(190082, new Version(1, 2, 3), 100401.01f);
-
-            Assert.True(found.EventsList.Single().Subscribe());
         }
 
         [Fact]

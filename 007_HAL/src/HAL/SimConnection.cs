@@ -76,12 +76,12 @@ namespace Zalretec.KMAPI.HAL
 
         public bool SubscribeEvent(string trigger, byte numOfBytes)
         {
-            return true;
+            throw new NotSupportedException();
         }
 
         public bool UnsubscribeEvent(string trigger)
         {
-            return true;
+            throw new NotSupportedException();
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Zalretec.KMM.Logic
         private static string FileNameStart = "ds-auto_";
         private static string FileNameEnding = ".pdf";
         private static string FilePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + "/Zalretec/Datasheets/";
-        private static string MediaPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "/Zalretec/KannMOTION Manager/Media/";
+        internal static string MediaPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "/Zalretec/KannMOTION Manager/Media/";
 
         //settings
         private static string FontTypeStandard = "Calibri";

@@ -121,7 +121,16 @@ namespace Zalretec.KMM.Logic
         /// </summary>
         public void LayCompilerFiles()
         {
-            string installedFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, GCC_FOLDER);
+            LayInstalledFolder(GCC_FOLDER, Path.Combine(_StorePath, GCC_FOLDER));
+        }
+
+        /// <summary>
+        /// Lays the folder <paramref name="folder"/> of the installation into <paramref name="target"/>; files there that
+        /// are as new as the installation's stay.
+        /// </summary>
+        private static void LayInstalledFolder(string folder, string target)
+        {
+            string installedFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder);
             if (!Directory.Exists(installedFolder))
             {
                 return;
@@ -129,7 +138,7 @@ namespace Zalretec.KMM.Logic
 
             foreach (string installedFile in Directory.GetFiles(installedFolder, "*", SearchOption.AllDirectories))
             {
-                string storedFile = Path.Combine(_StorePath, GCC_FOLDER, installedFile.Substring(installedFolder.Length + 1));
+                string storedFile = Path.Combine(target, installedFile.Substring(installedFolder.Length + 1));
                 if (!File.Exists(storedFile) || File.GetLastWriteTimeUtc(storedFile) < File.GetLastWriteTimeUtc(installedFile))
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(storedFile));
@@ -232,10 +241,11 @@ namespace Zalretec.KMM.Logic
 
         /// <summary>
         /// Programs (<paramref name="doProgram"/>) or erases the sequence of a CANopen drive with the CAN bootloader, as
-        /// 015 MotorControl.ProgramOrDeleteUserSeq did: the converter's port is handed to the bootloader program.
+        /// 015 MotorControl.ProgramOrDeleteUserSeq did: the converter's port is handed to the bootloader program, which
+        /// lies in the <paramref name="storePath"/> as the firmware update downloads it.
         /// </summary>
         /// <exception cref="KMMCommunicationException">The bootloader is missing or returned an error code.</exception>
-        internal static void ProgramOrDeleteUserSeq(CANOpenDriver system, string hexFilePath, bool doProgram)
+        internal static void ProgramOrDeleteUserSeq(CANOpenDriver system, string hexFilePath, bool doProgram, string storePath)
         {
             var converter = (CANOpenConverter)system.Converter;
             string conPort = "COM" + converter.Identifier;
@@ -261,7 +271,7 @@ namespace Zalretec.KMM.Logic
                 arguments = string.Format("-Node={0}{1}{2}", system.Identifier, userSize.GetDescription(), argumentSalt);
             }
 
-            string bootloaderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zalretec", "KannMOTION", system.Bootloader.FileName);
+            string bootloaderPath = Path.Combine(storePath, system.Bootloader.FileName);
             converter.CloseConnection();
             try
             {

@@ -535,7 +535,7 @@ namespace Zalretec.KMManager.Logic
             else if (device is CANOpenDriver)
             {
                 var canOpen = (CANOpenDriver)device;
-                Core.ProgramOrDeleteUserSeq(canOpen, HEX_FILE_PATH, true);
+                Core.ProgramOrDeleteUserSeq(canOpen, HEX_FILE_PATH, true, storePath);
             }
         }
 
@@ -608,7 +608,7 @@ namespace Zalretec.KMManager.Logic
             }
             else if (canOpen != null)
             {
-                Core.ProgramOrDeleteUserSeq(canOpen, HEX_FILE_PATH, false);//false = DeleteSeq
+                Core.ProgramOrDeleteUserSeq(canOpen, HEX_FILE_PATH, false, storePath);//false = DeleteSeq
             }
         }
 

@@ -64,15 +64,15 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 foreach (var sp in _SettingPointsDictionary.Values)
                     sp._ReadFunction = (i, j) =>
                         {
-                            canOpenDriver.SDODictionary[i].Points.First(p => p.Index == j).Update();
-                            return (uint)canOpenDriver.SDODictionary[i].Points.First(p => p.Index == j).Value;
+                            canOpenDriver.SDODictionary[i].Points.ToList()[j].Update();
+                            return (uint)canOpenDriver.SDODictionary[i].Points.ToList()[j].Value;
                         };
             }
 
             if (CanWrite)
             {
                 foreach (var sp in _SettingPointsDictionary.Values)
-                    sp._WriteAction = (i, j, value) => canOpenDriver.SDODictionary[i].Points.First(p => p.Index == j).Write(value);
+                    sp._WriteAction = (i, j, value) => canOpenDriver.SDODictionary[i].Points.ToList()[j].Write(value);
             }
         }
 

@@ -175,7 +175,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
             get
             {
                 return _OpenReleaseNotesCommand ?? (_OpenReleaseNotesCommand = new RelayCommand(
-                obj => { }));
+                obj => Process.Start(new ProcessStartInfo(KMMReleaseNotesUrl))));
             }
         }
 

@@ -262,6 +262,12 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                                 case DataType.Int8:
                                 case DataType.Int16:
                                 case DataType.Int32:
+                                case DataType.UByte:
+                                case DataType.UShort:
+                                case DataType.UInteger:
+                                case DataType.SByte:
+                                case DataType.SShort:
+                                case DataType.SInteger:
                                     var nsp = SelectedElement.SettingsCollection.FirstOrDefault(sp => (sp is VNumericSettingPoint) && ((sp.Index == index) || (sp.SubIndex == index)) && sp.Name == parts[1]) as VNumericSettingPoint;
                                     if (nsp == null)
                                     {
@@ -276,6 +282,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                                     break;
 
                                 case DataType.Enumeration:
+                                case DataType.Enum:
                                     var esp = SelectedElement.SettingsCollection.FirstOrDefault(sp => (sp is VEnumSettingPoint) && ((sp.Index == index) || (sp.SubIndex == index)) && sp.Name == parts[1]) as VEnumSettingPoint;
                                     if (esp == null)
                                     {
