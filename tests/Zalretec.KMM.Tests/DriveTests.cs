@@ -84,6 +84,7 @@ namespace Zalretec.KMM.Tests
             var inputs = (BitfieldDataPoint)Online(KMMTag.DigitalInputState);
 
             // raw 0.1°: the drive-system visual divides it by 10 for the positioning unit degree
+            Assert.Equal(-1234, position.Value);
             Assert.Equal(-1234.0, position.GetFormatedValue(), 3);
             Assert.Equal(87, temperature.GetParsedValue());
             Assert.Equal(47.0, temperature.GetFormatedValue(), 3);
