@@ -3,7 +3,8 @@
 // CANOpenManager reads (ServiceDataObjects, start values from the Default attributes). It follows CiA 301 where the
 // program relies on it: expedited SDO upload/download with abort codes, store (0x1010, "save") and restore (0x1011,
 // "load") of the parameters, NMT states and commands; a new node address or bitrate (object with the entries
-// "Node Address" / KMMTag ChangeBitrate) takes effect after storing and an NMT reset.
+// "Node Address" / KMMTag ChangeBitrate) takes effect after storing and an NMT reset. Writing a setting marked
+// Reset="yes" sets bit 13 of "Regulator Bits" (a restart is needed), which the NMT resets clear.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -66,6 +67,7 @@ namespace Zalretec.Stubs.Drive
         private const ushort _STORE_INDEX = 0x1010;
         private const ushort _RESTORE_INDEX = 0x1011;
         private const ushort _IDENTITY_INDEX = 0x1018;
+        private const uint _NEW_START_NEEDED = 1u << 13;
 
         #endregion
 
@@ -75,6 +77,8 @@ namespace Zalretec.Stubs.Drive
         private readonly ObjectEntry _NodeAddress;
         private readonly ObjectEntry _Bitrate;
         private readonly ObjectEntry _NewBitrate;
+        private readonly ObjectEntry _RegulatorBits;
+        private readonly HashSet<(ushort, byte)> _ResetSettings;
 
         #endregion
 
@@ -123,6 +127,11 @@ namespace Zalretec.Stubs.Drive
             _NodeAddress = _Dictionary.Values.FirstOrDefault(e => e.Name.ToLowerInvariant().Replace(" ", "") == "nodeaddress");
             _Bitrate = _Dictionary.Values.FirstOrDefault(e => e.Tag == "CAN_BITRATE");
             _NewBitrate = _Dictionary.Values.FirstOrDefault(e => e.Tag == "ChangeBitrate");
+            _RegulatorBits = _Dictionary.Values.FirstOrDefault(e => e.Name == "Regulator Bits");
+            var settings = xml.Elements("SettingsData").FirstOrDefault(s => (string)s.Attribute("StgNr") == (string)verTable.Attribute("StgNr"));
+            _ResetSettings = new HashSet<(ushort, byte)>((settings?.Elements("Setting") ?? Enumerable.Empty<XElement>())
+                .Where(s => (string)s.Attribute("Reset") == "yes")
+                .Select(s => ((ushort)Number((string)s.Attribute("Index")), (byte)Number((string)s.Attribute("SubIndex")))));
             if (_Dictionary.TryGetValue((_IDENTITY_INDEX, 5), out var firmware))
                 firmware.Value = firmware.Stored = (uint)(version.Major << 12 | version.Minor << 8 | version.Build);
             if (_NodeAddress != null) _NodeAddress.Value = _NodeAddress.Stored = nodeId;
@@ -209,6 +218,7 @@ namespace Zalretec.Stubs.Drive
                     return 0;
             }
             entry.Value = value;
+            if (_RegulatorBits != null && _ResetSettings.Contains((index, subIndex))) _RegulatorBits.Value |= _NEW_START_NEEDED;
             return 0;
         }
 
@@ -233,6 +243,7 @@ namespace Zalretec.Stubs.Drive
             foreach (var e in parameters) e.Value = e.Stored;
             if (_NodeAddress != null) NodeId = (byte)_NodeAddress.Value;
             if (_Bitrate != null && _NewBitrate != null) _Bitrate.Value = _NewBitrate.Value;
+            if (_RegulatorBits != null) _RegulatorBits.Value &= ~_NEW_START_NEEDED;
             Resets++;
             State = NmtState.PreOperational; // boot-up, then pre-operational
         }

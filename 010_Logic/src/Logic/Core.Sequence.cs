@@ -254,8 +254,9 @@ namespace Zalretec.KMM.Logic
             try
             {
                 // get bitrate
-                argumentSalt = string.Format("-CAN{0}", converter.TrackingList.Concat(converter.OnlineList).First(data => data.Command == "RA#0D")
-                    .First(dp => dp.Name.ToLower().Contains("bitrate")).Value);
+                // the converter's list index is the CanBitrates value; its name is the token LoadFirmwareCANopen passes
+                argumentSalt = string.Format("-{0}", (CanBitrates)((Tuple<int, string>)converter.TrackingList.Concat(converter.OnlineList).First(data => data.Command == "RA#0D")
+                    .First(dp => dp.Name.ToLower().Contains("bitrate")).Value).Item1);
             }
             catch
             {
