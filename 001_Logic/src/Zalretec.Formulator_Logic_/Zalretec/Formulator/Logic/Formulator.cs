@@ -109,7 +109,7 @@ namespace Zalretec.Formulator.Logic
                         list[index] = value;
                         continue;
                     }
-                    if (double.TryParse(item, out double d))
+                    if (double.TryParse(item, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double d))
                     {
                         list[index] = d;
                         continue;
@@ -147,6 +147,7 @@ namespace Zalretec.Formulator.Logic
 
             while (list.Count > 1)
             {
+                int countBefore = list.Count;
                 for (int index = 0; index < list.Count; index++)
                 {
                     if (list[index] is Operation op && op == Operation.Potenzial)
@@ -181,12 +182,20 @@ namespace Zalretec.Formulator.Logic
                 {
                     if (list[index] is Operation op && (op == Operation.Addition || op == Operation.Subtraction))
                     {
+                        if (index == 0)
+                        {
+                            list[0] = op == Operation.Addition ? Convert.ToDouble(list[1]) : Convert.ToDouble(list[1]) * -1;
+                            list.RemoveAt(1);
+                            continue;
+                        }
                         list[index - 1] = op == Operation.Addition ? Convert.ToDouble(list[index - 1]) + Convert.ToDouble(list[index + 1]) : Convert.ToDouble(list[index - 1]) - Convert.ToDouble(list[index + 1]);
                         list.RemoveAt(index);
                         list.RemoveAt(index);
                         index--;
                     }
                 }
+                if (list.Count == countBefore)
+                    throw new Exception();
             }
 
             if (list.First().GetType() != typeof(Double))
