@@ -55,6 +55,7 @@ namespace Zalretec.KMM.Tests
         [InlineData("(x+1)*2", 7, 16)]
         [InlineData("x AND 0x0F", 23, 7)]
         [InlineData("x OR 16", 7, 23)]
+        [InlineData("-x+5", 2, 3)]
         public void DataPoint_AppliesItsFormula(string formula, long raw, double expected)
         {
             var point = new UIntegerDataPoint(1.0f, formula);

@@ -161,6 +161,8 @@ namespace Zalretec.Formulator
             
             while (list.Count > 1)
             {
+                var countBefore = list.Count;
+
                 #region Potenz
 
                 for (int i = 0; i < list.Count; i++)
@@ -218,6 +220,13 @@ namespace Zalretec.Formulator
                 {
                     if (list[i] is Operation op2 && (op2 == Operation.Addition || op2 == Operation.Subtraction))
                     {
+                        if (i == 0 && op2 == Operation.Subtraction)
+                        {
+                            list[0] = Convert.ToDouble(list[1]) * -1;
+                            list.RemoveAt(1);
+                            continue;
+                        }
+
                         list[i -1] = (op2 == Operation.Addition ? Convert.ToDouble(list[i - 1]) + Convert.ToDouble(list[i + 1]) : Convert.ToDouble(list[i -1]) - Convert.ToDouble(list[i + 1]));
 
                         list.RemoveAt(i);
@@ -229,6 +238,10 @@ namespace Zalretec.Formulator
 
                 #endregion
 
+                if (list.Count == countBefore)
+                {
+                    throw new Exception();
+                }
             }
 
             var e = list.First(); 
