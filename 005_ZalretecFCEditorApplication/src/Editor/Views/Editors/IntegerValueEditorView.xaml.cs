@@ -60,7 +60,7 @@ namespace Zalretec.FCEditor.Views.Editors
                 }
                 catch (FormatException) 
                 {
-                    e.Handled = true;
+                    e.Handled = textInput != "-";
                 }
                 catch(OverflowException)
                 {
