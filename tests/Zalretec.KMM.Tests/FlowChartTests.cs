@@ -5,6 +5,7 @@ using Zalretec.FCEditor.Models.Compiler;
 using Zalretec.FCEditor.Models.Literals;
 using Zalretec.FCEditor.Models.Sequencer;
 using Zalretec.FCEditor.Models.Statements;
+using Zalretec.FCEditor.ViewModels;
 
 namespace Zalretec.KMM.Tests
 {
@@ -101,6 +102,17 @@ namespace Zalretec.KMM.Tests
             ArgumentException error = Assert.Throws<ArgumentException>(() => Compile(Flow(), homing));
 
             Assert.StartsWith("Speed for Homing-Node is out of border.", error.Message);
+        }
+
+        [Fact]
+        public void CompilerError_OfTheSequence_StaysWhileTheInitializationCompiles()
+        {
+            var output = new CodeOutputViewModel { Sequence = Flow(new ConditionStatement()) };
+
+            output.Init = Flow(new ExitStatement());
+
+            Assert.Equal("", output.SequenceCode);
+            Assert.StartsWith("The condition has no input.", output.CompilerError);
         }
     }
 }

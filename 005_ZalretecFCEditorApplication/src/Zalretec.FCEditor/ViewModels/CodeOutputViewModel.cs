@@ -31,6 +31,10 @@ namespace Zalretec.FCEditor.ViewModels
             set => this.RaiseAndSetIfChanged(ref _Error, value);
         }
 
+        private string _SequenceError = "";
+        private string _InitError = "";
+        private string _ErrorError = "";
+
         private string _CompilerError;
         public string CompilerError
         {
@@ -71,7 +75,8 @@ namespace Zalretec.FCEditor.ViewModels
                                   .Where(c => c != null)
                                   .Select(c =>
                                   {
-                                      CompilerError = "";
+                                      _SequenceError = "";
+                                      UpdateCompilerError();
                                       CompilerContext context = new CompilerContext();
                                       try
                                       {
@@ -80,7 +85,8 @@ namespace Zalretec.FCEditor.ViewModels
                                       catch (CompilerException ce)
                                       {
                                           string currentScope = string.Join("\n", context.VariablesScopesStack.Select(s => s.Identifier));
-                                          CompilerError = ce.Message + "\nProblem is near:\n" + currentScope;
+                                          _SequenceError = ce.Message + "\nProblem is near:\n" + currentScope;
+                                          UpdateCompilerError();
                                           return "";
                                       }
                                   })
@@ -90,7 +96,8 @@ namespace Zalretec.FCEditor.ViewModels
                                   .Where(c => c != null)
                                   .Select(c =>
                                   {
-                                      CompilerError = "";
+                                      _InitError = "";
+                                      UpdateCompilerError();
                                       CompilerContext context = new CompilerContext();
                                       try
                                       {
@@ -99,7 +106,8 @@ namespace Zalretec.FCEditor.ViewModels
                                       catch (CompilerException ce)
                                       {
                                           string currentScope = string.Join("\n", context.VariablesScopesStack.Select(s => s.Identifier));
-                                          CompilerError = ce.Message + "\nProblem is near:\n" + currentScope;
+                                          _InitError = ce.Message + "\nProblem is near:\n" + currentScope;
+                                          UpdateCompilerError();
                                           return "";
                                       }
                                   })
@@ -109,7 +117,8 @@ namespace Zalretec.FCEditor.ViewModels
                                   .Where(c => c != null)
                                   .Select(c =>
                                   {
-                                      CompilerError = "";
+                                      _ErrorError = "";
+                                      UpdateCompilerError();
                                       CompilerContext context = new CompilerContext();
                                       try
                                       {
@@ -118,11 +127,17 @@ namespace Zalretec.FCEditor.ViewModels
                                       catch (CompilerException ce)
                                       {
                                           string currentScope = string.Join("\n", context.VariablesScopesStack.Select(s => s.Identifier));
-                                          CompilerError = ce.Message + "\nProblem is near:\n" + currentScope;
+                                          _ErrorError = ce.Message + "\nProblem is near:\n" + currentScope;
+                                          UpdateCompilerError();
                                           return "";
                                       }
                                   })
                                   .ToProperty(this, vm => vm.ErrorCode);
+        }
+
+        private void UpdateCompilerError()
+        {
+            CompilerError = string.Join("\n", new[] { _SequenceError, _InitError, _ErrorError }.Where(e => !string.IsNullOrEmpty(e)));
         }
 
     }
