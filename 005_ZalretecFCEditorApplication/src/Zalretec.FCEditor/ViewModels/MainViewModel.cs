@@ -579,7 +579,7 @@ namespace Zalretec.FCEditor.ViewModels
           else if (nodeName == ERROR)
           {
             xError = true;
-            if (position != null)
+            if (position != null && ErrorNode != null)
             {
               string[] cordinates = position.Value.Split(',');
               ErrorNode.Position = new Point(double.Parse(cordinates[0]), double.Parse(cordinates[1]));
