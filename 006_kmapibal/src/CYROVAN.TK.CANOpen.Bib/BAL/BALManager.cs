@@ -314,7 +314,15 @@ namespace Zalretec.KMAPI.BAL
                             Verbose($"CANOpen device found on COM{newDrive.Identifier}.");
                             newDrive.Dispose();
                             var converter = new CANOpenConverter(port);
-                            Identify(converter, newDrive);
+                            try
+                            {
+                                Identify(converter, newDrive);
+                            }
+                            catch
+                            {
+                                converter.Dispose();
+                                throw;
+                            }
                             converters.Add(converter);
                             break;
 
