@@ -102,11 +102,12 @@ namespace Zalretec.KMAPI.Model.CANOpen
         /// </summary>
         public bool Update()
         {
+            bool result = true;
             try
             {
                 foreach (SubSDOTable subSdo in _SubSDOs.Values)
                 {
-                    Update(subSdo.SubIndex);
+                    result &= Update(subSdo.SubIndex);
                 }
             }
             catch (Exception)
@@ -114,7 +115,7 @@ namespace Zalretec.KMAPI.Model.CANOpen
                 return false;
             }
 
-            return true;
+            return result;
         }
 
         /// <summary>
@@ -140,7 +141,7 @@ namespace Zalretec.KMAPI.Model.CANOpen
         /// </summary>
         public void Write(byte subIndex, int value)
         {
-            SubSDOTable subsdo = _SubSDOs?[subIndex];
+            SubSDOTable subsdo = _SubSDOs != null && _SubSDOs.TryGetValue(subIndex, out SubSDOTable found) ? found : null;
             if (subsdo != null) 
             {
                 byte size = ExtractSubSdoSize(subsdo);
