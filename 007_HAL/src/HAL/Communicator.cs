@@ -70,7 +70,7 @@ namespace Zalretec.KMAPI.HAL
 
         public override bool Equals(object obj)
         {
-            return base.Equals(obj);
+            return Equals(obj as ICommunicator);
         }
 
         public bool Equals(ICommunicator other)
