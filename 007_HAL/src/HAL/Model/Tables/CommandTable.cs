@@ -44,6 +44,7 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
             : base(other)
         {
             _SendFunction = other._SendFunction;
+            _SendReset = other._SendReset;
 
             KMMTag = other.KMMTag;
         }
