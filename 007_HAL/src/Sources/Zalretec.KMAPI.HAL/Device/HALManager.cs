@@ -580,7 +580,7 @@ namespace Zalretec.KMAPI.HAL
 							long min = 0, max = 0;
 							if (placeholderparts[2].StartsWith("enu["))
 							{
-								string annotation = placeholderparts[2].Trim(new char[] { 'e', 'n', 'u', '[', ']' });
+								string annotation = placeholderparts[2].Substring(4).TrimEnd(']');
 								parameter.Enumerations = new Dictionary<byte, string>();
 								foreach (string match in annotation.Split(','))
 								{
