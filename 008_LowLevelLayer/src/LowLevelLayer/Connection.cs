@@ -215,7 +215,7 @@ namespace Zalretec.KMAPI.LLL
             }
             else
             {
-                this._SubscribedEventsDictionary.Add(trigger.Substring(0, 2), (byte)(ECHO_LENGTH + numOfBytes));
+                lock (this._SubscribedEventsDictionary) this._SubscribedEventsDictionary.Add(trigger.Substring(0, 2), (byte)(ECHO_LENGTH + numOfBytes));
                 return true;
             }
         }
@@ -234,7 +234,7 @@ namespace Zalretec.KMAPI.LLL
             }
             else
             {
-                return this._SubscribedEventsDictionary.Remove(trigger.Substring(0, 2));
+                lock (this._SubscribedEventsDictionary) return this._SubscribedEventsDictionary.Remove(trigger.Substring(0, 2));
             }
         }
 
