@@ -274,7 +274,8 @@ namespace Zalretec.KMAPI.LLL
         {
             // Read all available bytes
             byte[] bytes = new byte[_SerialPort.BytesToRead];
-            _SerialPort.Read(bytes, 0, bytes.Length);
+            int count = _SerialPort.Read(bytes, 0, bytes.Length);
+            Array.Resize(ref bytes, count);
 
             // Throw an event for the other components which are interested in incoming bytes
             DataReceived?.Invoke(this, bytes);
