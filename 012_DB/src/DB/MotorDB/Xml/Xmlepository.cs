@@ -61,6 +61,8 @@ namespace Zalretec.KMM.MotorDB.XML
 
         public virtual void Store(T entity)
         {
+            lock (this) // read and write in one critical section
+            {
             Dictionary<int, T> dict = GetAll();
             if (dict.ContainsKey(entity.ID))
             {
@@ -76,6 +78,7 @@ namespace Zalretec.KMM.MotorDB.XML
                 {
                     serialized.Serialize(stream, dict.Select(pair => pair.Value).ToList());
                 }
+            }
             }
         }
     }
