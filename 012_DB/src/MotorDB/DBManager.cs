@@ -120,7 +120,7 @@ namespace Zalretec.KMM.MotorDB
 			}
 
 			Dictionary<int, bool> dictionary = new Dictionary<int, bool>();
-			foreach (var entity in datasetStatesEntities)
+			foreach (var entity in datasetStatesEntities ?? new Dictionary<int, Entities.DatasetStatesEntity>())
 			{
 				dictionary.Add(entity.Key, entity.Value.Released);
 			}
