@@ -43,6 +43,8 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
           || p.KMMTag == KMMTag.Temperature
           || p.KMMTag == KMMTag.SupplyVoltage
           || p.KMMTag == KMMTag.RunTime
+          || p.KMMTag == KMMTag.ErrorCounter
+          || p.KMMTag == KMMTag.AnalogInputs
           || p.KMMTag == KMMTag.DeviceStatus))
         {
           _UpdateList.Add(table);
@@ -259,11 +261,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
           try
           {
             // Is an updatable item
-            foreach (var table in TrackingList.Concat(OnlineList)
-              .Where(t => t.Any(dp => dp.KMMTag.HasValue
-                && (dp.KMMTag == KMMTag.DeviceStatus
-                || dp.KMMTag == KMMTag.Temperature
-                || dp.KMMTag == KMMTag.SupplyVoltage))))
+            foreach (var table in _UpdateList)
             {
               // Update selected tables and if an update error occures stop update process
               if (table.Update())
@@ -705,7 +703,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
           return Resources.NoActiveSequenceString;
         }
         else
-          return _SequenceHeader.Length > 20 ? _SequenceHeader.Substring(0, 20) + "..." : _SequenceHeader;
+          return _SequenceHeader?.Length > 20 ? _SequenceHeader.Substring(0, 20) + "..." : _SequenceHeader;
       }
       set
       {
@@ -727,7 +725,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
       }
     }
 
-    public string SequenceVersionString => Status.ToLower().Contains("sps") ? SequenceVersion.ToString() : "";
+    public string SequenceVersionString => Status.ToLower().Contains("sps") ? SequenceVersion?.ToString() ?? "" : "";
 
     private byte? _SequenceMemoryUsage;
 
