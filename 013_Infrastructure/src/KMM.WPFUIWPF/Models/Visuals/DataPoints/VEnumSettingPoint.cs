@@ -79,7 +79,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals.DataPoints
             {
                 if (SetProperty(ref _ConfigValue, value))
                 {
-                    _ConfigString = ListValues[_ConfigValue];
+                    _ConfigString = ListValues.ContainsKey(_ConfigValue) ? ListValues[_ConfigValue] : "UNKNOWN";
                     OnPropertyChanged("ConfigString");
                 }
             }
