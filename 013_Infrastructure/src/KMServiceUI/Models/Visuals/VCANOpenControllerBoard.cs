@@ -131,7 +131,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
                 if (Status.ToLower().Contains("sps") == false) return Properties.Resources.NoActiveSequenceString;
                 else
                 {
-                    if (_SequenceHeader.Length <= 20) return _SequenceHeader;
+                    if (_SequenceHeader == null || _SequenceHeader.Length <= 20) return _SequenceHeader;
                     else return _SequenceHeader.Substring(0, 20) + "...";
                 }
             }
@@ -153,7 +153,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
             get
             {
                 if (Status.ToLower().Contains("sps") == false) return "";
-                else return SequenceVersion.ToString();
+                else return SequenceVersion?.ToString() ?? "";
             }
         }
         public bool HasMemoryUsage { get { return _SequenceMemoryUsage != null; } }
@@ -418,7 +418,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
 
             lock (this)
             {
-                if (bitrateFunc == null && _StoreComParametersFunction != null && (from c in Converter.CommandsList where c.KMMTag == KMMTag.CmdChangeNMTState select c).Any())
+                if (bitrateFunc == null || _StoreComParametersFunction == null || !(from c in Converter.CommandsList where c.KMMTag == KMMTag.CmdChangeNMTState select c).Any())
                 {
                     Model.MyMessageBox.Show("Changing bitrate not available.", "Change Bitrate", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }
@@ -469,7 +469,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
 
             lock (this)
             {
-                if (nodeAddrFunc == null && _StoreComParametersFunction != null && (from c in Converter.CommandsList where c.KMMTag == KMMTag.CmdChangeNMTState select c).Any())
+                if (nodeAddrFunc == null || _StoreComParametersFunction == null || !(from c in Converter.CommandsList where c.KMMTag == KMMTag.CmdChangeNMTState select c).Any())
                 {
                     Model.MyMessageBox.Show("Changing node address not available.", "Change Node Address", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
