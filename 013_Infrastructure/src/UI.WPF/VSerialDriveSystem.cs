@@ -486,7 +486,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
                 if (!Status.ToLower().Contains("sps"))
                     return Resources.NoActiveSequenceString;
 
-                if (_SequenceHeader.Length <= 20)
+                if (_SequenceHeader == null || _SequenceHeader.Length <= 20)
                     return _SequenceHeader;
 
                 return _SequenceHeader.Substring(0, 20) + "...";
@@ -521,7 +521,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
                 if (!Status.ToLower().Contains("sps"))
                     return "";
 
-                return SequenceVersion.ToString();
+                return SequenceVersion?.ToString() ?? "";
             }
         }
 
@@ -1051,7 +1051,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
 
                                 for(int i = 0; i < dp.RawValue.Length; i++)
                                 {
-                                    rawValue += (long) (dp.RawValue[i] << (8 * i));
+                                    rawValue += (long)dp.RawValue[i] << (8 * i);
                                 }
 
                                 switch (dp)
