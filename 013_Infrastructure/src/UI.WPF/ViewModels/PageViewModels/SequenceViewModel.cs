@@ -505,6 +505,10 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                         MessageBox.Show(Application.Current.MainWindow, $"Unknown error occured.\nMessage: \"{ex.Message}\"", "Compiler error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }));
                 }
+                finally
+                {
+                    KMCurrent.PersistToFlash = false;
+                }
             });
 
             progressWindow.ShowDialog("Program sequence", "Initialization");
