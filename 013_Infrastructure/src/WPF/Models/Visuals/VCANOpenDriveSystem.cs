@@ -325,7 +325,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
                 }
             }
         }
-        public string SequenceVersionString => (!Status.ToLower().Contains("sps")) ? "" : SequenceVersion.ToString();
+        public string SequenceVersionString => (!Status.ToLower().Contains("sps")) ? "" : SequenceVersion?.ToString() ?? "";
         public bool HasMemoryUsage => _SequenceMemoryUsage.HasValue;
         public byte? SequenceMemoryUsage
         {
@@ -448,13 +448,15 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
             _HomingFunction = other._HomingFunction;
             _HomingTimeoutFunction = other._HomingTimeoutFunction;
             _HomingSpeedFunction = other._HomingSpeedFunction;
+            _StoreComParametersFunction = other._StoreComParametersFunction;
             _UpdateList = other._UpdateList;
-            this.IsSelected = other.IsSelected;
             this.SettingsCollection = other.SettingsCollection;
+            this.IsSelected = other.IsSelected;
 
         }
         public VCANOpenDriveSystem(CANOpenDriveSystem canOpenDriveSystem) : base(canOpenDriveSystem)
         {
+            SettingsCollection = new ObservableCollection<IVisualSettingPoint>();
             if (canOpenDriveSystem.DriveUnitProductName != "UNKNOWN")
             {
                 if (Converter.CommandsList.Any(c => c.KMMTag == KM.Framework.Enumerations.KMMTag.NMTCommandUpdate))
@@ -1026,7 +1028,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
         }
         public void Rotate(float speedRpm)
         {
-            short temp = (short)Math.Round(Math.Min(short.MaxValue, Math.Max(short.MinValue, speedRpm)) * 10);
+            short temp = (short)Math.Round(Math.Min(short.MaxValue, Math.Max(short.MinValue, speedRpm * 10)));
 
             lock (this)
             {
