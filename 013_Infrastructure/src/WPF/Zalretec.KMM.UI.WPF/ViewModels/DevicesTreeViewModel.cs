@@ -331,8 +331,18 @@ namespace Zalretec.KMM.UI.WPF.ViewModels
 
             await Task.Run(async () =>
             {
-                ActualSearchingDevices();
-                await window.StopAsync();
+                try
+                {
+                    ActualSearchingDevices();
+                }
+                catch (Exception ex)
+                {
+                    Logger.Fatal("Device search failed.", ex);
+                }
+                finally
+                {
+                    await window.StopAsync();
+                }
             });
         }
 
