@@ -230,7 +230,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
 
             if ((bool)OpenFileDialog.ShowDialog())
             {
-                Dictionary<int, IVisualSettingPoint> tmpDic = new Dictionary<int, IVisualSettingPoint>();
+                Dictionary<IVisualSettingPoint, IVisualSettingPoint> tmpDic = new Dictionary<IVisualSettingPoint, IVisualSettingPoint>();
 
                 lock (SelectedElement)
                 {
@@ -277,7 +277,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                                     {
                                         VNumericSettingPoint datPt = new VNumericSettingPoint(nsp);
                                         datPt.ConfigValue = double.Parse(parts[3]);
-                                        tmpDic.Add(index, datPt);
+                                        tmpDic.Add(nsp, datPt);
                                     }
                                     break;
 
@@ -292,7 +292,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                                     {
                                         VEnumSettingPoint datPt = new VEnumSettingPoint(esp);
                                         datPt.ConfigValue = uint.Parse(parts[3].TrimStart('[').Split(']').First());
-                                        tmpDic.Add(index, datPt);
+                                        tmpDic.Add(esp, datPt);
                                     }
                                     break;
                                 case DataType.Bitfield8:
@@ -321,7 +321,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                                                 throw new InvalidDataException();
                                             }
                                         }
-                                        tmpDic.Add(index, datPt);
+                                        tmpDic.Add(bsp, datPt);
                                     }
                                     break;
                                 default:
@@ -338,35 +338,17 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
 
                     foreach (var c in tmpDic)
                     {
-                        if (IsCANopenDevice)
+                        if (c.Key is VNumericSettingPoint nsp)
                         {
-                            if (SelectedElement.SettingsCollection.First(sp => sp.SubIndex == c.Key) is VNumericSettingPoint nsp)
-                            {
-                                nsp.ConfigValue = (c.Value as VNumericSettingPoint).ConfigValue;
-                            }
-                            else if (SelectedElement.SettingsCollection.First(sp => sp.SubIndex == c.Key) is VEnumSettingPoint esp)
-                            {
-                                esp.ConfigValue = (c.Value as VEnumSettingPoint).ConfigValue;
-                            }
-                            else if (SelectedElement.SettingsCollection.First(sp => sp.SubIndex == c.Key) is VBitfieldSettingPoint bsp)
-                            {
-                                bsp.ConfigValue = (c.Value as VBitfieldSettingPoint).ConfigValue;
-                            }
+                            nsp.ConfigValue = (c.Value as VNumericSettingPoint).ConfigValue;
                         }
-                        else
+                        else if (c.Key is VEnumSettingPoint esp)
                         {
-                            if (SelectedElement.SettingsCollection.First(sp => sp.Index == c.Key) is VNumericSettingPoint nsp)
-                            {
-                                nsp.ConfigValue = (c.Value as VNumericSettingPoint).ConfigValue;
-                            }
-                            else if (SelectedElement.SettingsCollection.First(sp => sp.Index == c.Key) is VEnumSettingPoint esp)
-                            {
-                                esp.ConfigValue = (c.Value as VEnumSettingPoint).ConfigValue;
-                            }
-                            else if (SelectedElement.SettingsCollection.First(sp => sp.Index == c.Key) is VBitfieldSettingPoint bsp)
-                            {
-                                bsp.ConfigValue = (c.Value as VBitfieldSettingPoint).ConfigValue;
-                            }
+                            esp.ConfigValue = (c.Value as VEnumSettingPoint).ConfigValue;
+                        }
+                        else if (c.Key is VBitfieldSettingPoint bsp)
+                        {
+                            bsp.ConfigValue = (c.Value as VBitfieldSettingPoint).ConfigValue;
                         }
                     }
                 }
