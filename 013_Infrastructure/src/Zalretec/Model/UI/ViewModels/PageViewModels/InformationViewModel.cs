@@ -464,7 +464,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                 },
                  (obj) =>
                  {
-                     return ControllerBoardSelected && SelectedElement.HasBootloader && GetAllPossibleFwVersions().Count > 0;
+                     return ControllerBoardSelected && SelectedElement.HasBootloader && SelectedElement.Firmware != null && GetAllPossibleFwVersions().Count > 0;
                  }));         
             }
         }
