@@ -43,7 +43,7 @@ namespace Zalretec.KMM.UI.WPF.Models
 			if (actualEnumType == this._EnumType)
 				return enumValues;
 
-			Array tempArray = Array.CreateInstance(actualEnumType, enumValues.Length + 1);
+			Array tempArray = Array.CreateInstance(typeof(object), enumValues.Length + 1);
 			enumValues.CopyTo(tempArray, 1);
 			return tempArray;
 		}
