@@ -170,9 +170,11 @@ namespace Zalretec.KMManager.Data.Ado
         {
             try
             {
-                WebClient client = new WebClient();
-                client.OpenRead("http://google.com/generate_204");
-                return true;
+                using (WebClient client = new WebClient())
+                using (Stream stream = client.OpenRead("http://google.com/generate_204"))
+                {
+                    return true;
+                }
             }
             catch
             {
