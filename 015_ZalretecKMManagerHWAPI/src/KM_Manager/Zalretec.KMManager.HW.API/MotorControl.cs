@@ -843,6 +843,7 @@ namespace Zalretec.KMManager.HW.API
         public static void SearchDevices()
         {
             lock (_SerialDrivesDictionary)
+            lock (_ConverterDictionary)
             {
                 ClearConnections();
                 List<SerialDrive> serialDrives = new List<SerialDrive>();
@@ -950,6 +951,8 @@ namespace Zalretec.KMManager.HW.API
             {
                 Logger.Error($"Error in UpdateDeviceFirmware() from MotorControl", ex);
                 MessageBox.Show("No bootloader available for this driver.", "Programming failed", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
+                serialDrive.Reconnect(conPort);
+                IsProgrammingSequenceOrUpdatingFW = false;
                 return;
             }
             if (process != null && process.ExitCode != 0)
@@ -992,6 +995,8 @@ namespace Zalretec.KMManager.HW.API
             {
                 Logger.Error($"Error in UpdateDeviceFirmware() from MotorControl", ex);
                 MessageBox.Show("No bootloader available for this driver.", "Programming failed", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
+                converter.Reconnect(conPort);
+                IsProgrammingSequenceOrUpdatingFW = false;
                 return;
             }
             if (process != null && process.ExitCode != 0)
@@ -1049,6 +1054,8 @@ namespace Zalretec.KMManager.HW.API
             {
                 Logger.Error($"Error in UpdateDeviceFirmware() from MotorControl", ex);
                 MessageBox.Show("No bootloader available for this driver.", "Programming failed", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
+                converter.Reconnect(conPort);
+                IsProgrammingSequenceOrUpdatingFW = false;
                 return;
             }
             if (process != null && process.ExitCode != 0)
@@ -1129,6 +1136,8 @@ namespace Zalretec.KMManager.HW.API
                 {
                     Logger.Error($"Error in ProgramOrDeleteUserSeq() from MotorControl", ex);
                     MessageBox.Show("No bootloader available for this driver.", "Programming failed", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
+                    converter.Reconnect(conPort);
+                    IsProgrammingSequenceOrUpdatingFW = false;
                     return;
                 }
                 if (process != null && process.ExitCode != 0)
@@ -1259,7 +1268,7 @@ namespace Zalretec.KMManager.HW.API
             if (readConfigParameterCommand == null)
             {
                 readConfigParameterCommand = drive.CommandsList.FirstOrDefault(cmd => cmd.Command.StartsWith("DC#0D"));
-                List<byte> answer = drive.Send(string.Format("Dc#0D#XL1[{0}]#CK", paramID), readConfigParameterCommand.ByteSize);
+                List<byte> answer = drive.Send(string.Format("DC#0D#XL1[{0}]#CK", paramID), readConfigParameterCommand.ByteSize);
                 return (uint)((answer[5] << 24) + (answer[4] << 16) + (answer[3] << 8) + answer[2]);
             }
             bool success = readConfigParameterCommand.Send(paramID.ToString());
@@ -2107,6 +2116,7 @@ namespace Zalretec.KMManager.HW.API
             if (IsProgrammingSequenceOrUpdatingFW) return new DeviceLiveData();
 
             CANOpenDrive canDrive = GetCanOpenDrive(system);
+            if (canDrive == null) return new DeviceLiveData();
             lock (canDrive)
             {
                 if (canDrive != null)
@@ -2242,6 +2252,7 @@ namespace Zalretec.KMManager.HW.API
         public static String GetSequenceVersion(CANOpenSystem system)
         {
             CANOpenDrive canDrive = GetCanOpenDrive(system);
+            if (canDrive == null) return "N/A";
             lock (canDrive)
             {
                 if (canDrive != null)
