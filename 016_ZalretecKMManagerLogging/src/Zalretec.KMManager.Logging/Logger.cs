@@ -39,7 +39,7 @@ namespace Zalretec.KMManager.Logging
         {
             if (!IsRepeatedMessage(message))
             {
-                LoggerInstance.Verbose(message, exception);
+                LoggerInstance.Verbose(exception, message);
                 LastMessageWasRepeated = false;
             }
             else
@@ -54,14 +54,14 @@ namespace Zalretec.KMManager.Logging
 
         public static void Debug(string message, Exception exception = null)
         {
-            LoggerInstance.Debug(message, exception);
+            LoggerInstance.Debug(exception, message);
         }
 
         public static void Info(string message, Exception exception = null)
         {
             if (!IsRepeatedMessage(message))
             {
-                LoggerInstance.Information(message, exception);
+                LoggerInstance.Information(exception, message);
                 LastMessageWasRepeated = false;
             }
             else
@@ -78,7 +78,7 @@ namespace Zalretec.KMManager.Logging
         {
             if (!IsRepeatedMessage(message))
             {
-                LoggerInstance.Warning(message, exception);
+                LoggerInstance.Warning(exception, message);
                 LastMessageWasRepeated = false;
             }
             else
@@ -110,7 +110,7 @@ namespace Zalretec.KMManager.Logging
 
         public static void Fatal(string message, Exception exception)
         {
-            LoggerInstance.Fatal(message, exception);
+            LoggerInstance.Fatal(exception, message);
         }
 
         private static bool IsRepeatedMessage(string message)
