@@ -265,12 +265,13 @@ namespace Zalretec.KMManager.Logic
 
                 process.StartInfo = startInfo;
                 process.Start();
+                Task<string> errorTask = process.StandardError.ReadToEndAsync();
+                process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
 
                 if (!File.Exists(HEX_FILE_PATH))
                 {
-                    process.StandardOutput.ReadToEnd();
-                    string errorOutput = process.StandardError.ReadToEnd();
+                    string errorOutput = errorTask.Result;
                     int errorEnd = errorOutput.IndexOf("arm-none-eabi-gcc.exe:");
                     throw new ArgumentException(errorEnd < 0 ? errorOutput : errorOutput.Substring(0, errorEnd));
                 }
@@ -479,7 +480,7 @@ namespace Zalretec.KMManager.Logic
                 TryWriteSpsLine(device, 0, buffer);//write first line at last, because then the bootloader knows all has been written already
 
                 //write checksum in hexfile                  
-                Task.Factory.StartNew(() => { WriteChecksumInHexFile(buffer[12], buffer[13], buffer[14], buffer[15]); });
+                WriteChecksumInHexFile(buffer[12], buffer[13], buffer[14], buffer[15]);
 
                 bool sequenceIsDifferent = false;
                 foreach (var line in hexFile.LinesDictionary.Values)
