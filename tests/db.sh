@@ -46,7 +46,7 @@ CREATE DATABASE $DATABASE CHARACTER SET utf8mb4;
 CREATE USER '$DBUSER'@'%' IDENTIFIED BY '$PASSWORD';
 GRANT SELECT ON $DATABASE.* TO '$DBUSER'@'%';
 EOF
-    client "$DATABASE" <"$ROOT/012_DB/src/MotorDB/MySQL/MotorDB.sql"
+    client "$DATABASE" <"$ROOT/projects/Zalretec.KMM/KMM/MotorDB/MySQL/MotorDB.sql"
     client "$DATABASE" <"$ROOT/tests/Zalretec.KMM.Tests/Data/motordb-rows.sql"
     echo "MariaDB answers on 127.0.0.1:$PORT (database $DATABASE, user $DBUSER)"
 }

@@ -1,4 +1,4 @@
--- Test rows of the motor database (schema: 012_DB/src/MotorDB/MySQL/MotorDB.sql), loaded by tests/db.sh start.
+-- Test rows of the motor database (schema: projects/Zalretec.KMM/KMM/MotorDB/MySQL/MotorDB.sql), loaded by tests/db.sh start.
 -- The simulated K17a: firmware 190082 v1.2.3, controller board 100401.001, drive system 100386.000.
 -- Controller board 100402.000 has a motor driver without micro step data.
 
