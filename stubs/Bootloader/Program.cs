@@ -1,7 +1,7 @@
 // Stand-in for the maker's bootloader programs (BootloaderRS232_190092.exe, BootloaderRS485_190108.exe,
 // BootloaderCAN_190109.exe), which KannMOTION Manager starts to write a firmware or a user sequence into a drive.
 // There is no drive here: it checks the arguments the program builds and the file it is given, and returns the exit
-// codes the program knows (the tables of 015 MotorControl's GetBootloaderErrorMessage). Its own file name decides
+// codes the program knows (the tables of the older MotorControl's GetBootloaderErrorMessage). Its own file name decides
 // which bootloader it stands for, as the program's message lookup does.
 using System;
 using System.IO;

@@ -127,7 +127,7 @@ namespace Zalretec.KMM.Tests
         }
 
         /// <summary>
-        /// The firmware update of the Information page (013 InformationViewModel.UpdateFirmware and LoadFirmwareSerial):
+        /// The firmware update of the Information page (InformationViewModel.UpdateFirmware and LoadFirmwareSerial):
         /// bootloader and firmware named by the drive's description are downloaded into the store path, and the
         /// bootloader is started with the arguments the page builds.
         /// </summary>

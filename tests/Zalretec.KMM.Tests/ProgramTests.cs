@@ -10,7 +10,7 @@ using Zalretec.KMM.UI.WPF.Models.Enumerations;
 namespace Zalretec.KMM.Tests
 {
     /// <summary>
-    /// Rules of the WPF program (013) that live in classes loading without WPF: the log view's feed and the
+    /// Rules of the WPF program that live in classes loading without WPF: the log view's feed and the
     /// mediator that links the pages.
     /// </summary>
     public class ProgramTests

@@ -21,7 +21,7 @@ using Zalretec.Stubs.Drive;
 namespace Zalretec.KMM.Tests
 {
     /// <summary>
-    /// Programming and deleting sequences: Core → 017 Compiler → GCC folder of the store path (Debian's
+    /// Programming and deleting sequences: Core → Compiler → GCC folder of the store path (Debian's
     /// arm-none-eabi-gcc) → sequence flash of the stand-in drive (stubs/Drive) through the comXML's commands.
     /// </summary>
     public class SequenceTests : IDisposable

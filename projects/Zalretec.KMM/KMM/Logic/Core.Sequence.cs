@@ -172,7 +172,7 @@ namespace Zalretec.KMM.Logic
 
         #endregion
 
-        #region Sequence flash (from 015 MotorControl)
+        #region Sequence flash (from the older MotorControl)
 
         /// <summary>
         /// Reads an Intel-HEX file.
@@ -241,7 +241,7 @@ namespace Zalretec.KMM.Logic
 
         /// <summary>
         /// Programs (<paramref name="doProgram"/>) or erases the sequence of a CANopen drive with the CAN bootloader, as
-        /// 015 MotorControl.ProgramOrDeleteUserSeq did: the converter's port is handed to the bootloader program, which
+        /// the older MotorControl.ProgramOrDeleteUserSeq did: the converter's port is handed to the bootloader program, which
         /// lies in the <paramref name="storePath"/> as the firmware update downloads it.
         /// </summary>
         /// <exception cref="KMMCommunicationException">The bootloader is missing or returned an error code.</exception>

@@ -16,7 +16,7 @@ namespace Zalretec.KMM.Model.Enumerations
         [Description("N/A")] brNotAvailable = 255,
         [Description("PEAK-CAN or embedded PC")] PeakCANorEmbeddedPC = 254,
 
-        // Names used by the program (013)
+        // Names used by the WPF program
         [Description("10 kbit/s")] CAN_10_KBIT = CAN10k,
         [Description("20 kbit/s")] CAN_20_KBIT = CAN20k,
         [Description("50 kbit/s")] CAN_50_KBIT = CAN50k,
