@@ -13,13 +13,13 @@ namespace Zalretec.KMM.UI.WPF.Converters
         {
             if(value is AppMode)
             {
-                AppMode currentFramework = (AppMode) value;
+                AppMode currentAppMode = (AppMode) value;
 
                 if (parameter is AppMode)
                 {
                     AppMode candidate = (AppMode) parameter;
 
-                    return currentFramework >= candidate ? Visibility.Visible : Visibility.Collapsed;
+                    return currentAppMode >= candidate ? Visibility.Visible : Visibility.Collapsed;
                 }
             }
 

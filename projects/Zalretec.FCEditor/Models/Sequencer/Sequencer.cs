@@ -181,7 +181,7 @@ namespace Zalretec.FCEditor.Models.Sequencer
             return true;
         }
 
-        private Boolean PositionIsValid(int inputSpeed)
+        private Boolean PositionIsValid(int inputPosition)
         {
             return true;
         }

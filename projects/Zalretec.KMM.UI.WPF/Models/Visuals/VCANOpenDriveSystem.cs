@@ -999,13 +999,13 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
                 try
                 {
                     string header = string.Empty;
-                    List<ISDOPoint> btl = new List<ISDOPoint>();
+                    List<ISDOPoint> headerPoints = new List<ISDOPoint>();
                     foreach (var p in SDODictionary.Values.First(t => t.Points.Any(p => p.KMMTag == KM.Framework.Enumerations.KMMTag.StoredProgram)).Points)
                     {
                         if (p.KMMTag == KM.Framework.Enumerations.KMMTag.StoredProgram)
-                            btl.Add(p);
+                            headerPoints.Add(p);
                     }
-                    foreach (var p in btl)
+                    foreach (var p in headerPoints)
                     {
                         p.Update();
                         string tempHeader = string.Empty;
@@ -1129,7 +1129,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
         }
         public void StartHomingOnStall(sbyte speed, ushort timeout, byte torque)
         {
-            float temp2 = (Math.Min((byte)100, torque) / 100F) * 15;
+            float torqueReduction = (Math.Min((byte)100, torque) / 100F) * 15;
 
             lock (this)
             {
@@ -1141,7 +1141,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
                         Task.Delay(100).Wait();
                         _HomingTimeoutFunction.Write(timeout);
                         _HomingSpeedFunction.Write(speed * 10);
-                        _HomingFunction.Write((byte)(0x10 + Math.Round(temp2)));
+                        _HomingFunction.Write((byte)(0x10 + Math.Round(torqueReduction)));
                         Task.Delay(100).Wait();
                         SDODictionary.Values.First(s => s.Index == 0x6040).Points.First().Write(15);
                         Task.Delay(100).Wait();
@@ -1160,7 +1160,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
                 {
                     _HomingTimeoutFunction.Write(timeout);
                     _HomingSpeedFunction.Write(speed);
-                    _HomingFunction.Write((byte)(0x10 + Math.Round(temp2)));
+                    _HomingFunction.Write((byte)(0x10 + Math.Round(torqueReduction)));
                 }
             }
         }

@@ -572,9 +572,9 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
             {
                 if (IsCANopenDevice && IsDeviceSelected)
                 {
-                    if (SelectedElement is VCANOpenDriveSystem cbv)
+                    if (SelectedElement is VCANOpenDriveSystem dsv)
                     {
-                        if (cbv.CurrentNmtState.Key == 0x7F)
+                        if (dsv.CurrentNmtState.Key == 0x7F)
                         {
                             return true;
                         }
@@ -602,13 +602,13 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
         {
             get
             {
-                if (SelectedElement is VCANOpenDriveSystem cbv)
+                if (SelectedElement is VCANOpenDriveSystem dsv)
+                {
+                    return (dsv.SDODictionary.Values.Any(s => (s is SDOTable sdo) && (sdo.Index == SDO_INDEX_FACTORY_RESET)));
+                }
+                else if (SelectedElement is VCANOpenControllerBoard cbv)
                 {
                     return (cbv.SDODictionary.Values.Any(s => (s is SDOTable sdo) && (sdo.Index == SDO_INDEX_FACTORY_RESET)));
-                }
-                else if (SelectedElement is VCANOpenControllerBoard cdsv)
-                {
-                    return (cdsv.SDODictionary.Values.Any(s => (s is SDOTable sdo) && (sdo.Index == SDO_INDEX_FACTORY_RESET)));
                 }
                 else
                 {

@@ -190,9 +190,9 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
             {
                 List<string> Result = new List<string>();
 
-                if (SelectedElement is SerialDriveSystem scboard)
+                if (SelectedElement is SerialDriveSystem sdsystem)
                 {
-                    foreach (var routedIO in scboard.RoutedIOs)
+                    foreach (var routedIO in sdsystem.RoutedIOs)
                     {
                         var desc = routedIO.Value.GetEnumDescription();
                         var junc = desc.ToLower().Contains("analog") ? "A" : "D";
@@ -200,9 +200,9 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                         Result.Add($"{desc} - {junc}{routedIO.Key - 1}");
                     }
                 }
-                else if(SelectedElement is CANOpenDriveSystem cbboard)
+                else if(SelectedElement is CANOpenDriveSystem cdsystem)
                 {
-                    foreach (var routedIO in cbboard.RoutedIOs)
+                    foreach (var routedIO in cdsystem.RoutedIOs)
                     {
                         var desc = routedIO.Value.GetEnumDescription();
                         var junc = desc.ToLower().Contains("analog") ? "A" : "D";
@@ -228,9 +228,9 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
             {
                 List<string> Result = new List<string>();
                 
-                if (SelectedElement is SerialDriveSystem scboard)
+                if (SelectedElement is SerialDriveSystem sdsystem)
                 {
-                    foreach (var routedIO in scboard.RoutedIOs)
+                    foreach (var routedIO in sdsystem.RoutedIOs)
                     {
                         var desc = routedIO.Value.GetEnumDescription();
                         if(!desc.ToLower().Contains("out"))
@@ -240,9 +240,9 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                         }
                     }
                 }
-                else if(SelectedElement is CANOpenDriveSystem cbboard)
+                else if(SelectedElement is CANOpenDriveSystem cdsystem)
                 {
-                    foreach (var routedIO in cbboard.RoutedIOs)
+                    foreach (var routedIO in cdsystem.RoutedIOs)
                     {
                         var desc = routedIO.Value.GetEnumDescription();
                         if (!desc.ToLower().Contains("out"))
@@ -270,9 +270,9 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
             {
                 List<string> Result = new List<string>();
                 
-                if (SelectedElement is SerialDriveSystem scboard)
+                if (SelectedElement is SerialDriveSystem sdsystem)
                 {
-                    foreach (var routedIO in scboard.RoutedIOs)
+                    foreach (var routedIO in sdsystem.RoutedIOs)
                     {
                         var desc = routedIO.Value.GetEnumDescription();
                         if (desc.ToLower().Contains("out"))
@@ -282,9 +282,9 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                         }
                     }
                 }
-                else if (SelectedElement is CANOpenDriveSystem cbboard)
+                else if (SelectedElement is CANOpenDriveSystem cdsystem)
                 {
-                    foreach (var routedIO in cbboard.RoutedIOs)
+                    foreach (var routedIO in cdsystem.RoutedIOs)
                     {
                         var desc = routedIO.Value.GetEnumDescription();
                         if (desc.ToLower().Contains("out"))
@@ -676,11 +676,11 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
 
 
                 Directory.CreateDirectory(FirmwareDirectory);
-                var loadSuccess = FileLoader.LoadFile(FirmwareDirectory, Settings.Default.FirmwareDownloadUrl + SelectedElement.Firmware.AvailableFWVersions[dlg.SelectedVersion]) == Status.FAILED;
+                var loadFailed = FileLoader.LoadFile(FirmwareDirectory, Settings.Default.FirmwareDownloadUrl + SelectedElement.Firmware.AvailableFWVersions[dlg.SelectedVersion]) == Status.FAILED;
                 var fwPath = FirmwareDirectory + SelectedElement.Firmware.AvailableFWVersions[dlg.SelectedVersion];
 
 
-                if (loadSuccess && !File.Exists(fwPath))
+                if (loadFailed && !File.Exists(fwPath))
                 {
                     Logger.Warning($"Unable to load firmware {SelectedElement.Firmware.AvailableFWVersions[dlg.SelectedVersion]}");
                     MyMessageBox.Show("Firmware not available!", "Firmware exception", MessageBoxButton.OK, MessageBoxImage.Error);

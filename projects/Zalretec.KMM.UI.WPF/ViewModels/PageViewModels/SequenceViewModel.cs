@@ -344,11 +344,11 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                 {
                     using (System.IO.StreamReader srH = new System.IO.StreamReader(new System.IO.FileStream(SequenceTemplatePath, System.IO.FileMode.Open)))
                     {
-                        string clkfrq = string.Empty;
-                        while (!clkfrq.Contains(@"LOCATEVARSPS tAPPCSPS stAppCSPS;"))
+                        string templateLine = string.Empty;
+                        while (!templateLine.Contains(@"LOCATEVARSPS tAPPCSPS stAppCSPS;"))
                         {
-                            clkfrq = srH.ReadLine();
-                            lines.Add(clkfrq);
+                            templateLine = srH.ReadLine();
+                            lines.Add(templateLine);
                         }
                         lines.Add(string.Empty);
                         lines.Add(string.Empty);

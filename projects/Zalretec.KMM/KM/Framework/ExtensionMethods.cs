@@ -384,7 +384,7 @@ namespace Zalretec.KM.Framework
 			str = str.Split(']').First();
 			indexer += str.Length + 1;
 
-			bool isLittleEndian = str[2] == 'B';
+			bool isBigEndian = str[2] == 'B';
 			str = str.Split('[').Last();
 
 			long value;
@@ -439,7 +439,7 @@ namespace Zalretec.KM.Framework
 			byte[] array = BitConverter.GetBytes(value);
 			array = array.Reverse().Skip(8 - byteSize).ToArray();
 
-			if (isLittleEndian)
+			if (isBigEndian)
 			{
 				return array;
 			}

@@ -359,23 +359,23 @@ namespace Zalretec.KMAPI.HAL
 
 		// Processes formula replacement for one data point
 		//! Used to handle dynamic calibration points, uses ParamID
-		private static void ReplaceParamIDs(DataPoint dataRec, SerialCommunicator SerialCommunicatos)
+		private static void ReplaceParamIDs(DataPoint dataRec, SerialCommunicator serialCommunicator)
 		{
 			while (dataRec.Formula != null && dataRec.Formula.Contains('[') && dataRec.Formula.Contains(']'))
 			{
 				string replacement = dataRec.Formula.Substring(dataRec.Formula.IndexOf('['));
 				replacement = replacement.Substring(0, replacement.IndexOf(']') + 1);
-				string paramIDsValue = GetParamIDsValue(replacement, SerialCommunicatos);
+				string paramIDsValue = GetParamIDsValue(replacement, serialCommunicator);
 				if (paramIDsValue == null) break;
 				dataRec.Formula = dataRec.Formula.Replace(replacement, paramIDsValue);
 			}
 		}
 
 		//! Used to handle dynamic calibration points, uses ParamID
-		private static bool ReplaceParamIDs(DataTable dataTableTemplate, SerialCommunicator SerialCommunicatos)
+		private static bool ReplaceParamIDs(DataTable dataTableTemplate, SerialCommunicator serialCommunicator)
 		{
 			foreach (var point in dataTableTemplate) //Iterate through all calibration points
-				ReplaceParamIDs((DataPoint)point, SerialCommunicatos);
+				ReplaceParamIDs((DataPoint)point, serialCommunicator);
 			return true;
 		}
 

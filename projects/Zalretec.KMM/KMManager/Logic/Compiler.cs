@@ -138,8 +138,8 @@ namespace Zalretec.KMManager.Logic
         private UInt32 ExtractMemoryAddress(string line)
         {
             int startIndex = line.IndexOf("0x") + "0x".Length;
-            var lastArgument = line.Substring(startIndex).Split(',').First();
-            return UInt32.Parse(lastArgument, NumberStyles.HexNumber);
+            var hexAddress = line.Substring(startIndex).Split(',').First();
+            return UInt32.Parse(hexAddress, NumberStyles.HexNumber);
         }
 
         private void PrepareCFiles(SequenceInC sequence)

@@ -63,12 +63,12 @@ namespace Zalretec.FCEditor.ViewModels.Nodes.Parametrization
                     .Connect()
                     .Select(c => Unit.Default)
                     .StartWith(Unit.Default)
-                    .CombineLatest(Value.Value, (flowChange, intervalMs) => (flowChange, intervalMs))
+                    .CombineLatest(Value.Value, (flowChange, torque) => (flowChange, torque))
                     .Select(v =>
                     {
                         instruction.Flow = new SequenceStatement(this.FlowOut.Values.Items);
                         instruction.ParamID = new IntLiteral() { Value = 16 };
-                        instruction.Value = v.intervalMs ?? new IntLiteral() { Value = 0 };
+                        instruction.Value = v.torque ?? new IntLiteral() { Value = 0 };
 
                         return instruction;
                     })

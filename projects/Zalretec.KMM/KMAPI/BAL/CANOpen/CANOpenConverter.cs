@@ -60,10 +60,10 @@ namespace Zalretec.KMAPI.BAL.CANOpen
                 {
                     try
                     {
-                        var sdoAdd = new CANOpenDriver(this, node);
-                        CANOpenManager.Identify(sdoAdd);
+                        var newDriver = new CANOpenDriver(this, node);
+                        CANOpenManager.Identify(newDriver);
 
-                        BusDrives.Add(node, sdoAdd);     //New valid node found!
+                        BusDrives.Add(node, newDriver);     //New valid node found!
                     }
                     catch (Exception ex)
                     {

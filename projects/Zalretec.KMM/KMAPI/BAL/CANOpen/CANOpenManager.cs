@@ -626,9 +626,9 @@ namespace Zalretec.KMAPI.BAL.CANOpen
             }
             else
             {
-                var endOfDaysException = new IOException("SDO 0x1018 not available!");
-                BALManager.Error(String.Format("SDO 0x1018 not found for {0}", driver), endOfDaysException);
-                throw endOfDaysException;
+                var missingIdentityException = new IOException("SDO 0x1018 not available!");
+                BALManager.Error(String.Format("SDO 0x1018 not found for {0}", driver), missingIdentityException);
+                throw missingIdentityException;
             }
         }
 

@@ -163,14 +163,14 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 else if (Placeholders[i].Type == typeof(ushort))
                 {
                     ushort parameter = 0;
-                    short sbyteParameter = 0;
+                    short signedParameter = 0;
                     if (placeholders[i].TryToUShort(out parameter))
                     {
                         value = parameter;
                     }
-                    else if (placeholders[i].TryToShort(out sbyteParameter))
+                    else if (placeholders[i].TryToShort(out signedParameter))
                     {
-                        value = sbyteParameter;
+                        value = signedParameter;
                     }
                     else
                     {
@@ -192,14 +192,14 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 else if (Placeholders[i].Type == typeof(uint))
                 {
                     uint parameter = 0;
-                    int sbyteParameter = 0;
+                    int signedParameter = 0;
                     if (placeholders[i].TryToUInt(out parameter))
                     {
                         value = parameter;
                     }
-                    else if (placeholders[i].TryToInt(out sbyteParameter))
+                    else if (placeholders[i].TryToInt(out signedParameter))
                     {
-                        value = sbyteParameter;
+                        value = signedParameter;
                     }
                     else
                     {
@@ -221,14 +221,14 @@ namespace Zalretec.KMAPI.HAL.Model.Tables
                 else if (Placeholders[i].Type == typeof(ulong))
                 {
                     ulong parameter = 0;
-                    long sbyteParameter = 0;
+                    long signedParameter = 0;
                     if (placeholders[i].TryToULong(out parameter))
                     {
                         value = parameter;
                     }
-                    else if (placeholders[i].TryToLong(out sbyteParameter))
+                    else if (placeholders[i].TryToLong(out signedParameter))
                     {
-                        value = sbyteParameter;
+                        value = signedParameter;
                     }
                     else
                     {
