@@ -212,33 +212,33 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals.DataPoints
             {
                 case DataType.Int8:
                 case DataType.SByte:
-                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? SByte.MinValue * Factor : Formulator.Formulator.ApplyFormula(-128, Formula));
-                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? SByte.MaxValue * Factor : Formulator.Formulator.ApplyFormula(127, Formula));
+                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? SByte.MinValue * Factor : Formulator.Formulator.ApplyFormula(SByte.MinValue, Formula));
+                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? SByte.MaxValue * Factor : Formulator.Formulator.ApplyFormula(SByte.MaxValue, Formula));
                     break;
                 case DataType.UInt8:
                 case DataType.UByte:
-                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? Byte.MinValue * Factor : Formulator.Formulator.ApplyFormula(0, Formula));
-                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? Byte.MaxValue * Factor : Formulator.Formulator.ApplyFormula(255, Formula));
+                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? Byte.MinValue * Factor : Formulator.Formulator.ApplyFormula(Byte.MinValue, Formula));
+                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? Byte.MaxValue * Factor : Formulator.Formulator.ApplyFormula(Byte.MaxValue, Formula));
                     break;
                 case DataType.Int16:
                 case DataType.SShort:
-                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? Int16.MinValue * Factor : Formulator.Formulator.ApplyFormula(-32768, Formula));
-                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? Int16.MaxValue * Factor : Formulator.Formulator.ApplyFormula(32767, Formula));
+                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? Int16.MinValue * Factor : Formulator.Formulator.ApplyFormula(Int16.MinValue, Formula));
+                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? Int16.MaxValue * Factor : Formulator.Formulator.ApplyFormula(Int16.MaxValue, Formula));
                     break;
                 case DataType.UInt16:
                 case DataType.UShort:
-                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? UInt16.MinValue * Factor : Formulator.Formulator.ApplyFormula(0, Formula));
-                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? UInt16.MaxValue * Factor : Formulator.Formulator.ApplyFormula(65535, Formula));
+                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? UInt16.MinValue * Factor : Formulator.Formulator.ApplyFormula(UInt16.MinValue, Formula));
+                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? UInt16.MaxValue * Factor : Formulator.Formulator.ApplyFormula(UInt16.MaxValue, Formula));
                     break;
                 case DataType.Int32:
                 case DataType.SInteger:
-                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? Int32.MinValue * Factor : Formulator.Formulator.ApplyFormula(-2147483648, Formula));
-                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? Int32.MaxValue * Factor : Formulator.Formulator.ApplyFormula(2147483647, Formula));
+                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? Int32.MinValue * Factor : Formulator.Formulator.ApplyFormula(Int32.MinValue, Formula));
+                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? Int32.MaxValue * Factor : Formulator.Formulator.ApplyFormula(Int32.MaxValue, Formula));
                     break;
                 case DataType.UInt32:
                 case DataType.UInteger:
-                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? UInt32.MinValue * Factor : Formulator.Formulator.ApplyFormula(0, Formula));
-                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? UInt32.MaxValue * Factor : Formulator.Formulator.ApplyFormula(4294967295, Formula));
+                    value = Math.Max(value, String.IsNullOrEmpty(Formula) ? UInt32.MinValue * Factor : Formulator.Formulator.ApplyFormula(UInt32.MinValue, Formula));
+                    value = Math.Min(value, String.IsNullOrEmpty(Formula) ? UInt32.MaxValue * Factor : Formulator.Formulator.ApplyFormula(UInt32.MaxValue, Formula));
                     break;
                 default:
                     throw new ApplicationException(String.Format("Invalid datatype {0} for numeric setting point!", DataType));
