@@ -313,7 +313,7 @@ namespace Zalretec.FCEditor.ViewModels
         foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(connection))
         {
           string name = property.Name;
-          object? value = ((PropertyDescriptor)property).GetValue(connection);
+          object? value = property.GetValue(connection);
           xConnection.Add(new XElement(name, value));
         }
 

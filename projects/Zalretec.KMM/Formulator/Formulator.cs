@@ -289,9 +289,7 @@ namespace Zalretec.Formulator
             var partsList = new List<string>();
             ParseFormulaRecursive(ref formula, partsList);
             var superList = PrepareParts(partsList);
-            var calculation = CalcualteValues(value, superList);
-
-            return calculation;
+            return CalcualteValues(value, superList);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Zalretec.FCEditor.Views.Editors
         {
             string pattern = @"^(\(?\+?[0 - 9] *\)?)?[0-9_\- \(\)]*$";
             TextBox textBox = sender as TextBox;
-            string textInput = (sender as TextBox).Text.Insert((sender as TextBox).CaretIndex, e.Text);
+            string textInput = textBox.Text.Insert(textBox.CaretIndex, e.Text);
             var match = System.Text.RegularExpressions.Regex.Match(textInput, pattern);
 
             if (match.Success)

@@ -341,14 +341,14 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
                 {
                     sp.StoreParameterAction = new Action(() =>
                     {
-                        (from s in SDODictionary.Values where (from p in s.Points where p.KMMTag == KMMTag.StoreDevParameters select p).Any() select s).First().Points.Where(p => p.KMMTag == KMMTag.StoreDevParameters && p.Name.ToLower().Contains("kannmotion")).First().Write((int)0x65766173);
+                        (from s in SDODictionary.Values where (from p in s.Points where p.KMMTag == KMMTag.StoreDevParameters select p).Any() select s).First().Points.Where(p => p.KMMTag == KMMTag.StoreDevParameters && p.Name.ToLower().Contains("kannmotion")).First().Write(0x65766173);
                     });
                 }
                 else if ((from s in SDODictionary.Values where (from p in s.Points where p.KMMTag == KMMTag.StoreDevParameters select p).Any() select s).Any())
                 {
                     sp.StoreParameterAction = new Action(() =>
                     {
-                        (from s in SDODictionary.Values where (from p in s.Points where p.KMMTag == KMMTag.StoreDevParameters select p).Any() select s).First().Points.Where(p => p.KMMTag == KMMTag.StoreDevParameters).First().Write((int)0x65766173);
+                        (from s in SDODictionary.Values where (from p in s.Points where p.KMMTag == KMMTag.StoreDevParameters select p).Any() select s).First().Points.Where(p => p.KMMTag == KMMTag.StoreDevParameters).First().Write(0x65766173);
                     });
                 }
                 else
@@ -518,7 +518,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
         {
             lock (this)
             {
-                _StoreComParametersFunction.Write((int)0x65766173);
+                _StoreComParametersFunction.Write(0x65766173);
             }
         }
 

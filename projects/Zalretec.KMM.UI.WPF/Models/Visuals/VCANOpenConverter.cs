@@ -735,7 +735,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
 			{
 				lock (this)
 				{
-					var deviceControlRegister = TrackingList.FirstOrDefault(c => c.KMMTag == KMMTag.SuppInteractions) as IDataTable;
+					var deviceControlRegister = TrackingList.FirstOrDefault(c => c.KMMTag == KMMTag.SuppInteractions);
 					byte deviceControlRegisterCurrent = 0x00;
 					if (deviceControlRegister != null)
 					{

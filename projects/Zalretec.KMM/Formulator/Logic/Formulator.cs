@@ -241,9 +241,7 @@ namespace Zalretec.Formulator.Logic
 
             List<List<object>> superList = PrepareParts(list);
 
-            double calculatedValue = CalcualteValues(value, superList);
-
-            return calculatedValue;
+            return CalcualteValues(value, superList);
         }
     }
 }

@@ -462,7 +462,7 @@ namespace Zalretec.KMM.MotorDB
 				device.ArticleDescription = cbEntity.ArticleDescription;
 				device.Firmware.Processor = cbEntity.MicroController;
 				device.ProductName = cbEntity.ProductName;
-				device.IsDriverReleased = DataStatesToReleaseDictionary[(int)cbEntity.DataState];
+				device.IsDriverReleased = DataStatesToReleaseDictionary[cbEntity.DataState];
 				device.IsDriverKnown = true;
 				device.RatedVoltage = cbEntity.RatedVoltage;
 				device.MinVoltage = cbEntity.MinVoltage;
@@ -613,7 +613,7 @@ namespace Zalretec.KMM.MotorDB
 				device.DriveUnitArticleDesignation = dsEntity.ArticleDesignation;
 				device.DriveUnitArticleDescription = dsEntity.ArticleDescription;
 				device.DriveUnitProductName = dsEntity.ProductName;
-				device.IsDriveUnitReleased = DataStatesToReleaseDictionary[(int)dsEntity.DataState];
+				device.IsDriveUnitReleased = DataStatesToReleaseDictionary[dsEntity.DataState];
 				device.IsDriveUnitKnown = true;
 				device.RoutedIOs = new Dictionary<int, IoTypes>();
 				if ((dsEntity.RoutedIOs & (int)IoMasks.IO1) != 0)
@@ -664,7 +664,7 @@ namespace Zalretec.KMM.MotorDB
 
 			if (mEntity != null)
 			{
-				device.IsMotorReleased = DataStatesToReleaseDictionary[(int)mEntity.DataState];
+				device.IsMotorReleased = DataStatesToReleaseDictionary[mEntity.DataState];
 				device.Motor = new StepperMotor
 				{
 					ArticleNumber = mEntity.ArticleNumber,
@@ -717,7 +717,7 @@ namespace Zalretec.KMM.MotorDB
 				device.ArticleDescription = cbEntity.ArticleDescription;
 				device.Firmware.Processor = cbEntity.MicroController;
 				device.ProductName = cbEntity.ProductName;
-				device.IsDriverReleased = DataStatesToReleaseDictionary[(int)cbEntity.DataState];
+				device.IsDriverReleased = DataStatesToReleaseDictionary[cbEntity.DataState];
 				device.IsDriverKnown = true;
 			} else
 			{
@@ -952,7 +952,7 @@ namespace Zalretec.KMM.MotorDB
 				device.DriveUnitArticleDesignation = dsEntity.ArticleDesignation;
 				device.DriveUnitArticleDescription = dsEntity.ArticleDescription;
 				device.DriveUnitProductName = dsEntity.ProductName;
-				device.IsDriveUnitReleased = DataStatesToReleaseDictionary[(int)dsEntity.DataState];
+				device.IsDriveUnitReleased = DataStatesToReleaseDictionary[dsEntity.DataState];
 				device.IsDriveUnitKnown = true;
 				device.RoutedIOs = new Dictionary<int, IoTypes>();
 				if ((dsEntity.RoutedIOs & (int)IoMasks.IO1) != 0)
@@ -1003,7 +1003,7 @@ namespace Zalretec.KMM.MotorDB
 
 			if (mEntity != null)
 			{
-				device.IsMotorReleased = DataStatesToReleaseDictionary[(int)mEntity.DataState];
+				device.IsMotorReleased = DataStatesToReleaseDictionary[mEntity.DataState];
 				device.Motor = new StepperMotor
 				{
 					ArticleNumber = mEntity.ArticleNumber,

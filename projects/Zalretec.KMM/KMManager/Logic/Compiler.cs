@@ -437,8 +437,7 @@ namespace Zalretec.KMManager.Logic
                             if (i < line.Data.Length)
                             {
                                 buffer[i] = line.Data[i];
-                                UInt32 chkSumByte = (UInt32)((UInt32)buffer[i] << ((i % 4) * 8));
-                                sequenceChecksum += chkSumByte;
+                                sequenceChecksum += (UInt32)buffer[i] << ((i % 4) * 8);
                             }
                             else
                             {
@@ -460,7 +459,7 @@ namespace Zalretec.KMManager.Logic
                 for (int i = 0; i < 12; ++i)
                 {
                     buffer[i] = hexFile.LinesDictionary[_FlashStartAddress].Data[i];
-                    sequenceChecksum += (UInt32)((UInt32)buffer[i] << ((i % 4) * 8));
+                    sequenceChecksum += (UInt32)buffer[i] << ((i % 4) * 8);
                 }
                 sequenceFlashLength += 4;
                 //subtract gaps

@@ -433,14 +433,12 @@ namespace Zalretec.KMAPI.BAL.CANOpen
                 FileName = versionTable.Attribute("Bootloader")?.Value ?? string.Empty
             };
 
-            var returnData = new VersionTable
+            return new VersionTable
                              {
                                  SdoNr = HALManager.ConvertValueAttribute(versionTable, XML_ATTRIBUTE_SDO_NUMBER),
                                  PdoNr = HALManager.ConvertValueAttribute(versionTable, XML_ATTRIBUTE_PDO_NUMBER),
                                  StgNr = HALManager.ConvertValueAttribute(versionTable, XML_ATTRIBUTE_SETTINGS_NUMBER)
                              };
-
-            return returnData;
         }
         
         /// <summary>

@@ -108,8 +108,8 @@ namespace Zalretec.KMAPI.BAL.CANOpen
         /// <param name="driver"></param>
         internal void AssignDrive (CANOpenDriver driver)
         {
-            _ReadFunction  =     (subIndex => driver.ReadSDO((UInt16) Index, subIndex));
-            _WriteAction = ((subIndex, value, size) => driver.WriteSDO((UInt16) Index, subIndex, value, size));
+            _ReadFunction  =     (subIndex => driver.ReadSDO(Index, subIndex));
+            _WriteAction = ((subIndex, value, size) => driver.WriteSDO(Index, subIndex, value, size));
             this._Points.Values.ForEach (
                                          p =>
                                          {

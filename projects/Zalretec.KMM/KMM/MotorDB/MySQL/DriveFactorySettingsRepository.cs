@@ -37,7 +37,7 @@ namespace Zalretec.KMM.MotorDB.MySQL
         public DriveFactorySettingsEntity GetByIdAndColumn(int factorySettingsID, string column)
         {
             MySqlCommand cmd = _Connection.CreateCommand();
-            cmd.CommandText = $"SELECT * FROM {TableName} WHERE {"ID"}={factorySettingsID}";
+            cmd.CommandText = $"SELECT * FROM {TableName} WHERE ID={factorySettingsID}";
 
             return Parse(cmd, column);
         }

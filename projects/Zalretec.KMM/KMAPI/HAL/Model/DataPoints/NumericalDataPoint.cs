@@ -7,8 +7,7 @@ namespace Zalretec.KMAPI.HAL.Model.DataPoints
     {
         public NumericalDataPoint(float? factor, string formula)
         {
-            double faktor = factor ?? 1.0;
-            Factor = faktor;
+            Factor = factor ?? 1.0;
             Formula = formula;
         }
 
