@@ -74,11 +74,11 @@ namespace Zalretec.FCEditor.Enumerations
         /// </summary>
         Torque_DEC = 17,
         /// <summary>
-        /// Set acceleration slope in [1/10 <see cref="MotorConfigInstruction.Speed_Max"/>/s].
+        /// Set acceleration slope in [1/10 <see cref="Speed_Max"/>/s].
         /// </summary>
         Acceleration = 18,
         /// <summary>
-        /// Set the decelaration slope in [1/10 <see cref="MotorConfigInstruction.Speed_Max"/>/s] (default 1).
+        /// Set the decelaration slope in [1/10 <see cref="Speed_Max"/>/s] (default 1).
         /// </summary>
         Deceleration = 19,
         /// <summary>

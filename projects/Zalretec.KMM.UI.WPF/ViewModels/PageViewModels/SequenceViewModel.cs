@@ -298,7 +298,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
 
         /// <summary>
         /// Load sequence in C-editor.
-        /// If no valid path is specified, the FileOpenDialog is called.
+        /// If no valid path is specified, the OpenFileDialog is called.
         /// </summary>
         /// <param name="path">Valid path to C-File or null.</param>
         private void LoadSequence(string path = null)
@@ -392,7 +392,7 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
 
         /// <summary>
         /// Save sequence in C-File.
-        /// If no valid path is specified, the FileSaveDialog is called.
+        /// If no valid path is specified, the SaveFileDialog is called.
         /// </summary>
         /// <param name="path">Valid path to C-File or null.</param>
         private void SaveSequence(string path = null)

@@ -36,7 +36,6 @@ namespace Zalretec.KMM.Model.Devices
             RatedVoltage = other.RatedVoltage;
             MinVoltage = other.MinVoltage;
             MaxVoltage = other.MaxVoltage;
-            MaxVoltage = other.MaxVoltage;
 
             RatedCurrent = other.RatedCurrent;
 

@@ -33,7 +33,6 @@ namespace Zalretec.KMM.Model.Devices
             RatedVoltage = other.RatedVoltage;
             MinVoltage = other.MinVoltage;
             MaxVoltage = other.MaxVoltage;
-            MaxVoltage = other.MaxVoltage;
 
             RatedCurrent = other.RatedCurrent;
 
