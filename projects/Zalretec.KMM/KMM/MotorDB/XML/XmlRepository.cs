@@ -63,22 +63,22 @@ namespace Zalretec.KMM.MotorDB.XML
         {
             lock (this) // read and write in one critical section
             {
-            Dictionary<int, T> dict = GetAll();
-            if (dict.ContainsKey(entity.ID))
-            {
-                dict.Remove(entity.ID);
-            }
-
-            dict.Add(entity.ID, entity);
-            Directory.CreateDirectory(XmlDirectory);
-            var serialized = new XmlSerializer(typeof(List<T>));
-            lock (this) // run in a critical section
-            {
-                using (var stream = new FileStream(Path.Combine(XmlDirectory, FileName), FileMode.Create))
+                Dictionary<int, T> dict = GetAll();
+                if (dict.ContainsKey(entity.ID))
                 {
-                    serialized.Serialize(stream, dict.Select(pair => pair.Value).ToList());
+                    dict.Remove(entity.ID);
                 }
-            }
+
+                dict.Add(entity.ID, entity);
+                Directory.CreateDirectory(XmlDirectory);
+                var serialized = new XmlSerializer(typeof(List<T>));
+                lock (this) // run in a critical section
+                {
+                    using (var stream = new FileStream(Path.Combine(XmlDirectory, FileName), FileMode.Create))
+                    {
+                        serialized.Serialize(stream, dict.Select(pair => pair.Value).ToList());
+                    }
+                }
             }
         }
     }
