@@ -109,7 +109,7 @@ namespace Zalretec.KMAPI.LLL
             {
                 string value = String.Format("0x{0:X2}", array[i]);
 
-                if (i == 2 && array[i] == 13)
+                if (i == Connection.TRIGGER_INDEX && array[i] == Connection.TRIGGER_SIGN)
                 {
                     value += " (TRG)";
                 }
