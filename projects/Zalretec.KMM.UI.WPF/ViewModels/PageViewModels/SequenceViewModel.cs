@@ -438,7 +438,6 @@ namespace Zalretec.KMM.UI.WPF.ViewModels.PageViewModels
                     {
                         visualControllerBoard.SequenceMemoryUsage = memoryUsage;
                     }
-                    KMCurrent.PersistToFlash = false;
                     progressWindow.Close();
                 }
                 catch (FormatException ex)

@@ -72,12 +72,9 @@ namespace Zalretec.KMM.MotorDB.XML
                 dict.Add(entity.ID, entity);
                 Directory.CreateDirectory(XmlDirectory);
                 var serialized = new XmlSerializer(typeof(List<T>));
-                lock (this) // run in a critical section
+                using (var stream = new FileStream(Path.Combine(XmlDirectory, FileName), FileMode.Create))
                 {
-                    using (var stream = new FileStream(Path.Combine(XmlDirectory, FileName), FileMode.Create))
-                    {
-                        serialized.Serialize(stream, dict.Select(pair => pair.Value).ToList());
-                    }
+                    serialized.Serialize(stream, dict.Select(pair => pair.Value).ToList());
                 }
             }
         }
