@@ -117,6 +117,18 @@ namespace Zalretec.KMM.Tests
         }
 
         [Fact]
+        public void Setting_WithAFormula_IsWrittenAsTheRawValueItReadsBackFrom()
+        {
+            var speed = (NumericSettingPoint)_Driver.Settings.Single(s => s.Name == "Maximum speed");
+            speed.Formula = "x/10+20";
+
+            speed.Write(140.5);
+
+            Assert.Equal(1205u, speed.Update());
+            Assert.Equal(140.5, speed.FormattedValue, 3);
+        }
+
+        [Fact]
         public void Command_ParameterOutsideItsRange_IsRefusedBeforeSending()
         {
             var ex = Assert.Throws<ArgumentException>(() => Command(KMMTag.RotateCommand).Send("3001"));

@@ -39,7 +39,10 @@ namespace Zalretec.KMAPI.HAL.Model.SettingPoints
 
             // Problem: Runden (Math.Round) kappt die Nachkommastellen (ClampLimit @ 10,01 bleibt @ 10)
 
-            base.Write((uint)Math.Round(formattedValue / this.Factor));
+            // Eine Formel wird als Gerade durch f(0) und f(1) umgekehrt
+            double offset = String.IsNullOrEmpty(this.Formula) ? 0 : Zalretec.Formulator.Formulator.ApplyFormula(0, this.Formula);
+            double slope = String.IsNullOrEmpty(this.Formula) ? this.Factor : Zalretec.Formulator.Formulator.ApplyFormula(1, this.Formula) - offset;
+            base.Write((uint)Math.Round((formattedValue - offset) / slope));
         }
     }
 }
