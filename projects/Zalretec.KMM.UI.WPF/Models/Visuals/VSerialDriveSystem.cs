@@ -605,7 +605,7 @@ namespace Zalretec.KMM.UI.WPF.Models.Visuals
 
         public ICommand ExportDeviceInformationCommand
         {
-            get { return _ExportDeviceInformationCommand ?? (_ExportDeviceInformationCommand = new RelayCommand(obj => Task.Factory.StartNew(() => ExportDeviceInformation()))); }
+            get { return _ExportDeviceInformationCommand ?? (_ExportDeviceInformationCommand = new RelayCommand(obj => ExportDeviceInformation())); }
         }
 
         public ICommand StartTestsCommand
