@@ -43,6 +43,7 @@ namespace Zalretec.KMAPI.Model.CANOpen
                     case DataType.S32:
                         return (RawValue[3] << 24) + (RawValue[2] << 16) + (RawValue[1] << 8) + RawValue[0];
                     case DataType.U8:
+                    case DataType.Char:
                         return RawValue[0];
                     case DataType.U16:
                         return (ushort)((RawValue[1] << 8) + RawValue[0]);
